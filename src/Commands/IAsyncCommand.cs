@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace Commands
+{
+    /// <summary>
+    /// Adds an awaitable execute alongside the synchronous ICommand members.
+    /// </summary>
+    public interface IAsyncCommand : ICommand
+    {
+        Task ExecuteAsync(object parameter);
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using MivoVan.Models;
+using Xamarin.Forms;
+
+namespace MivoVan.Helpers
+{
+    public class UsersDataTemplateSelector : DataTemplateSelector
+    {
+        public DataTemplate UsersTemplate { get; set; }
+        public DataTemplate AdTemplate { get; set; }
+
+        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+        {
+            // Items not implementing ITemplate, and types not listed, get null.
+            var i = item as ITemplate;
+            if (i == null) return null;
+
+            switch (i.Type)
+            {
+                case TempletEnum.User:
+                    return UsersTemplate;
+                case TempletEnum.Ad:
+                    return AdTemplate;
+            }
+
+            return null;
+        }
+    }
+}

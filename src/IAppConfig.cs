@@ -1,0 +1,16 @@
+namespace MivoVan
+{
+    /// <summary>
+    /// Per-platform settings supplied by the host; all read-only.
+    /// </summary>
+    public interface IAppConfig
+    {
+        string ApiBaseUrl { get; }
+
+        string HockeyAppId { get; }
+
+        string AdmobAppId { get; }
+
+        string AdmobAdId { get; }
+    }
+}

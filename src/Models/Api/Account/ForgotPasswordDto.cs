@@ -1,0 +1,7 @@
+namespace MivoVan.Models.Api.Account 
+{
+    public class ForgotPasswordDto
+    {
+        public string Email { get; set; }
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace MivoVan.Models.Api.Profile
+{
+    public class ProfileOptionsResponse : BaseResponse
+    {
+        public List<ProfileAttributes> Attributes { get; set; }
+
+        /// <summary>
+        /// The enum value is cast to int and matched against the server's Id, so the enum numbers
+        /// must equal the server ids. Returns null when Attributes is null or nothing matches.
+        /// </summary>
+        public List<ProfileSubAttribute> GetSubAttributes(Attribute attribute)
+        {
+            var var = Attributes?.FirstOrDefault(x => x.Id == (int)attribute)?.SubAttributes;
+            return var;
+        }
+
+        /// <summary>
+        /// Appends a "Cancel" entry, with Id and AttributeId both -1, to the list held inside
+        /// Attributes. It is not a copy, so every call adds another entry to that same list.
+        /// </summary>
+        public List<ProfileSubAttribute> GetSubAttributesWithCancel(Attribute attribute)
+        {
+            var list = Attributes?.FirstOrDefault(x => x.Id == (int)attribute)?.SubAttributes;
+            list.Add(new ProfileSubAttribute { AttributeId = -1, Id = -1, Name = "Cancel" });
+
+            return list;
+        }
+    }
+
+    public class ProfileGetResponse : BaseResponse
+    {
+        public string UserId { get; set; }
+
+        public string Image { get; set; }
+
+        public string Username { get; set; }
+
+        public string Email { get; set; }
+
+        public string Headline { get; set; }
+
+        public string AboutMe { get; set; }
+
+        public double Distance { get; set; }
+
+        public decimal? Height { get; set; }
+
+        public decimal? Weight { get; set; }
+
+        public DateTime? DateOfBirth { get; set; }
+
+        public bool ShowAge { get; set; }
+
+        public bool Online { get; set; }
+
+        public string TwitterLink { get; set; }
+        public string FacebookLink { get; set; }
+        public string InstagramLink { get; set; }
+
+        public string ProfileImageUrl { get; set; }
+
+        public List<ProfileSubAttribute> SubAttributes { get; set; }
+
+        public List<ProfileImage> UserImages { get; set; }
+
+        public bool IsFavorite { get; set; }
+
+        public bool Blocked { get; set; }
+        public bool CanNotCalculateDistance { get; set; }
+
+        /// <summary>
+        /// Matches on AttributeId and returns the first hit, or null when there is no match or the
+        /// list is null.
+        /// </summary>
+        public ProfileSubAttribute GetSubAttributeValue(Attribute subAttribute)
+        {
+            var var = SubAttributes?.FirstOrDefault(s => s.AttributeId == (int)subAttribute);
+            return var;
+        }
+    }
+
+    public class ProfileUpdateDto
+    {
+        public string UserId { get; set; }
+
+        public string Image { get; set; }
+
+        public string Username { get; set; }
+
+        public string Email { get; set; }
+
+        public string Headline { get; set; }
+
+        public string AboutMe { get; set; }
+
+        public decimal? Height { get; set; }
+
+        public decimal? Weight { get; set; }
+
+        public DateTime? DateOfBirth { get; set; }
+
+        public bool ShowAge { get; set; }
+
+        public string TwitterLink { get; set; }
+        public string FacebookLink { get; set; }
+        public string InstagramLink { get; set; }
+
+        public List<ProfileSubAttribute> SubAttributes { get; set; }
+    }
+
+    public class ProfileImage
+    {
+        public Guid UserImageId { get; set; }
+        public string ImagePath { get; set; }
+    }
+
+    public class ReportUserDto
+    {
+        public int UserReportReason { get; set; }
+        public string UserReportReasonText { get; set; }
+    }
+}

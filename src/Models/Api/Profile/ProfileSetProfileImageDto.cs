@@ -1,0 +1,7 @@
+namespace MivoVan.Models.Api.Profile
+{
+    public class ProfileSetProfileImageDto
+    {
+        public string ImageUrl { get; set; }
+    }
+}

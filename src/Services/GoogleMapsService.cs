@@ -1,0 +1,92 @@
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using MivoVan.Models.Api;
+using MivoVan.Helpers;
+
+namespace MivoVan.Services
+{
+    /// <summary>
+    /// Calls the public Geocoding web service; both public methods go through SafeRunner so callers
+    /// get a response object rather than a raw HTTP failure.
+    /// </summary>
+    public class GoogleMapsService
+    {
+        const string BaseUrl = "https://maps.googleapis.com/maps/api/";
+        const string GeocodeEndPoint = "geocode/json?";
+     
+        public async Task<GeocodeResponse> GetGeocodeAsync(string locationName)
+        {
+            var response = await SafeRunner.SafeApiRun(() => { return this.GetGeocodeInternalAsync(locationName); }, nameof(GetGeocodeInternalAsync)); 
+            return response; 
+        }
+
+        public async Task<GeocodeResponse> GetReverseGeocodeAsync(double latitude, double longitude)
+        {
+            var respone = await SafeRunner.SafeApiRun(() => { return this.GetRevierseGeocodeInternalAsync(latitude, longitude); }, nameof(GetRevierseGeocodeInternalAsync));
+            return respone; 
+        }
+
+
+        private async Task<GeocodeResponse> GetGeocodeInternalAsync(string locationName)
+        {
+            GeocodeResponse geocodeResponse; 
+            using (var client = new HttpClient())
+            {
+                // Inner spaces become '+' for the query string, e.g. " New York " becomes
+                // "New+York". Other reserved characters are not escaped, and a null name throws.
+                var location = locationName.Trim().Replace(' ', '+');
+                client.BaseAddress = new System.Uri(BaseUrl);
+                var json = await client.GetStringAsync(GeocodeEndPoint + "address=" + location + "&key=" + AppConfig.GoogleMapsApiKey);
+                var openStreetMapResponse = JsonConvert.DeserializeObject<GeocodeDto>(json);
+
+                geocodeResponse = new GeocodeResponse()
+                {
+                    GeocodeDto = openStreetMapResponse
+                };
+
+                // Only the status "OK" counts as success; any other status, including an empty
+                // result, is returned as the error description with the parsed body still
+                // attached.
+                if (openStreetMapResponse.status.Equals("OK"))
+                {
+                    geocodeResponse.IsSuccess = true;
+                }
+                else
+                {
+                    geocodeResponse.IsSuccess = false;
+                    geocodeResponse.ErrorDescription = openStreetMapResponse.status;
+                }
+            }
+            return geocodeResponse;
+        }
+        private async Task<GeocodeResponse> GetRevierseGeocodeInternalAsync(double latitude, double longitude)
+        {
+            GeocodeResponse geocodeResponse;
+            using (var client = new HttpClient())
+            {
+                client.BaseAddress = new System.Uri(BaseUrl);
+                // The coordinates are formatted with the current culture, so a locale using a
+                // decimal comma produces a different query.
+                var json = await client.GetStringAsync($"{GeocodeEndPoint}latlng={latitude},{longitude}&key={AppConfig.GoogleMapsApiKey}");
+                var openStreetMapResponse = JsonConvert.DeserializeObject<GeocodeDto>(json);
+
+                geocodeResponse = new GeocodeResponse()
+                {
+                    GeocodeDto = openStreetMapResponse
+                };
+
+                if (openStreetMapResponse.status.Equals("OK"))
+                {
+                    geocodeResponse.IsSuccess = true;
+                }
+                else
+                {
+                    geocodeResponse.IsSuccess = false;
+                    geocodeResponse.ErrorDescription = openStreetMapResponse.status;
+                }
+            }
+            return geocodeResponse;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MivoVan.Services
+{
+    public interface IClipboardService
+    {
+        /// <summary>
+        /// Puts the given text on the system clipboard.
+        /// </summary>
+        void CopyToClipboard(string text);
+    }
+}
