@@ -27,7 +27,7 @@ namespace MivoVan
         {
             InitializeComponent();
 
-            this.Resources = new LanveZaResources();
+            this.Resources = new MivoVanResources();
 
             // Posted to the main thread so the id handed to ThreadHelper is the UI thread's id,
             // not the id of whichever thread builds App.
@@ -35,6 +35,14 @@ namespace MivoVan
             {
                 ThreadHelper.Initialize(System.Environment.CurrentManagedThreadId);
             });
+
+            DependencyService.Register<MivoVanApiProxyAuth>();
+            DependencyService.Register<MivoVanApiProxyChat>();
+            DependencyService.Register<MivoVanApiProxyFcm>();
+            DependencyService.Register<MivoVanApiProxyFeed>();
+            DependencyService.Register<MivoVanApiProxyInAppPurchase>();
+            DependencyService.Register<MivoVanApiProxyProfile>();
+            DependencyService.Register<MivoVanApiProxyUser>();
 
             // Handlers are registered before any login, purchase or push work starts, so messages
             // sent during start-up are not lost.
@@ -45,13 +53,13 @@ namespace MivoVan
 
             if (App.IsUserLoggedIn)
             {
-                Task.Factory.StartNew(async () =>
+                Task.Run(async () =>
                 {
                     await SignalRService.Instance.Connect();
                 }).Wait();
             }
 
-            Task.Factory.StartNew(async () =>
+            Task.Run(async () =>
             {
                 await this.RestorePurchaseAsync();
             }).Wait();
@@ -208,7 +216,7 @@ namespace MivoVan
                             {
                                 var dialogResult = await ModalDialogService.ShowModalDialog(args.Title, args.Message, "More", "Dismiss");
 
-                                if (dialogResult == DialogResult.PositiveButton)
+                                if (dialogResult == DialogResult.Ok)
                                 {
                                     Device.OpenUri(marketingUri);
                                 }

@@ -17,7 +17,7 @@ namespace MivoVan.Helpers
 
             switch (i.Type)
             {
-                case TempletEnum.User:
+                case TempletEnum.Users:
                     return UsersTemplate;
                 case TempletEnum.Ad:
                     return AdTemplate;

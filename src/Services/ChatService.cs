@@ -8,7 +8,6 @@ using MivoVan.Models.Api.Chat;
 using MivoVan.Models.Api.Profile;
 using MivoVan.Models.Tables;
 using MivoVan.Models;
-using MivoVan.Services.Interfaces;
 using Plugin.Media.Abstractions;
 using Plugin.Connectivity;
 

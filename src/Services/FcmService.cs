@@ -1,7 +1,6 @@
 using MivoVan.Helpers;
 using MivoVan.Helpers.Messaging;
 using MivoVan.Models.Api.Fcm;
-using MivoVan.Services.Interfaces;
 using Plugin.FirebasePushNotification;
 using Plugin.FirebasePushNotification.Abstractions;
 using System;

@@ -1,7 +1,6 @@
 using MivoVan.Models.Api;
 using MivoVan.Models.Api.Feed;
 using MivoVan.Models.Api.Profile;
-using MivoVan.Services.Interfaces;
 using Plugin.Media.Abstractions;
 using System.Net.Http;
 using System.Threading.Tasks;

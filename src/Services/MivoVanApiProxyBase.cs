@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text;
 using System.Threading.Tasks;
 using MivoVan.Models.Api;
 using Newtonsoft.Json;
 using MivoVan.Models.Api.Chat;
-using MivoVan.Models.Api.Location;
-using MivoVan.Models.Api.ProfileIntegration;
 using MivoVan.Models.Api.Profile;
-using MivoVan.Models.Api.Exactup;
 using MivoVan.Helpers;
-using MivoVan.Models.Api.Subscriptions;
 using MivoVan.Models.Api.User;
 using MivoVan.Models.Api.Account;
 using MivoVan.Models.Api.Fcm;
@@ -166,6 +163,40 @@ namespace MivoVan.Services
                 }
             }
 
+        }
+
+        /// <summary>
+        /// Sends body (when given) as JSON. A 2xx answer is read with read, which must find a body;
+        /// without read only the status counts. Any other answer is read as an error body.
+        /// </summary>
+        protected async Task<T> SendAsync<T>(string token, HttpMethod method, string url, object body, Func<string, T> read) where T : BaseResponse, new()
+        {
+            using (var hc = GetHttpClient(token))
+            using (var request = new HttpRequestMessage(method, url))
+            {
+                if (body != null)
+                    request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+
+                var httpResponse = await hc.SendAsync(request);
+                var content = await ReadContent(httpResponse);
+
+                if (httpResponse.IsSuccessStatusCode)
+                {
+                    if (read == null)
+                        return new T { IsSuccess = true };
+
+                    if (string.IsNullOrEmpty(content))
+                        return BaseResponse.UnknownErrorResponse<T>();
+
+                    var response = read(content);
+                    response.IsSuccess = true;
+                    return response;
+                }
+
+                var error = !string.IsNullOrEmpty(content) ? JsonConvert.DeserializeObject<T>(content) : BaseResponse.UnknownErrorResponse<T>();
+                error.IsSuccess = false;
+                return error;
+            }
         }
     }
 }

@@ -6,7 +6,6 @@ namespace MivoVan.Services
   using MivoVan.Models.Api;
   using MivoVan.Models.Api.Chat;
   using MivoVan.Models.Api.Profile;
-  using MivoVan.Models.Api.Trip;
   using Newtonsoft.Json;
   using Plugin.Media.Abstractions;
   using System;

@@ -29,7 +29,7 @@ namespace MivoVan.Services
         /// <param name="okButton">The title of the OK button</param>
         /// <param name="cancelButton">The title of the cancel button.</param>
         /// <returns>DialogResult</returns>
-        public static async Task<DialogResult> ShowModalDialog(string title, string message, string okButton, string cancelButton)
+        public static async Task<DialogResult> ShowModalDialog(string title, string message, string okButton = "OK", string cancelButton = null)
         {
             await _modalLock.WaitAsync();
 

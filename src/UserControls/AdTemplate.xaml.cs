@@ -1,4 +1,3 @@
-using MivoVan.ExtensionMethods;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

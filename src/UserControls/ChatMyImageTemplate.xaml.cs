@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using MivoVan.Utilities;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

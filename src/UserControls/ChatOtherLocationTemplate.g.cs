@@ -49,7 +49,7 @@ namespace MivoVan.UserControls {
                 newpage.BackgroundColor = Color.Transparent;
 
                 var newViewModel = newpage.BindingContext as MivoVan.ViewModels.ProfileViewModel;
-                string usergUid = user.User.UserId;
+                Guid usergUid = user.User.UserId;
                 newViewModel.UserGuid = usergUid;
 
                 var navigationMessageArgs = new MivoVan.Helpers.Messaging.NavigationPushMessageArgs()

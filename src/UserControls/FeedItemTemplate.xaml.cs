@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using MivoVan.CustomServices;
 using MivoVan.Helpers;
 using MivoVan.Services;
 using MivoVan.ViewModels;

@@ -2,6 +2,7 @@ using System;
 
 using Android.App;
 using Android.Runtime;
+using Xamarin.Forms;
 
 namespace MivoVan.UserControls
 {

@@ -143,7 +143,7 @@ namespace MivoVan.UserControls
             SetValue(DateProperty, null);
         }
 
-        void Placeholder_Focused(object sender, FocusEventArgs e)
+        void Placeholder_Focused(object sender, EventArgs e)
         {
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -143,7 +143,7 @@ namespace MivoVan.UserControls
             ModePlaceholderUp(true);
         }
 
-        private void Placeholder_Focused(object sender, FocusEventArgs e)
+        private void Placeholder_Focused(object sender, System.EventArgs e)
         {
             // Label not at the raised position: hand focus to Input, posted to the main thread so
             // it runs after the tap handler returns. Input_Focused then raises the label.

@@ -104,7 +104,7 @@ namespace MivoVan.UserControls
 
         #region Event Handlers
 
-        void ControlFocused(object sender, FocusEventArgs e)
+        void ControlFocused(object sender, EventArgs e)
         {
             if (isControlFocusedBusy)
                 return;

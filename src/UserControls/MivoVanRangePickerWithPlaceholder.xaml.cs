@@ -93,7 +93,7 @@ namespace MivoVan.UserControls
             set { Input.TextColor = value; }
         }
 
-        async void Input_Focused(object sender, FocusEventArgs e)
+        async void Input_Focused(object sender, EventArgs e)
         {
             await ShowModal();
         }

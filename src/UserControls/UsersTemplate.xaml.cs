@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MivoVan.ExtensionMethods;
 using MivoVan.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -15,6 +15,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
+using Location = MivoVan.Models.Location;
 
 namespace MivoVan.ViewModels
 {

@@ -1,4 +1,3 @@
-using MivoVan.Constants;
 using MivoVan.Models.Api;
 using MivoVan.Models.Api.Profile;
 using MivoVan.Services;

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Commands;
+using MivoVan.Commands;
 using MivoVan.Models.Api.InAppPurchase;
 using MivoVan.Models.InAppPurchase;
 using MivoVan.Services;
@@ -106,7 +106,7 @@ namespace MivoVan.ViewModels
         public ICommand TermsOfUseCommand => new Command(() => { ExecTermsOfUseCommand(); });
         private void ExecTermsOfUseCommand()
         {
-            CommandInvokedLog(nameof(TermsOfServiceViewModel), nameof(TermsOfUseCommand));
+            CommandInvokedLog(nameof(GoldMembershipViewModel), nameof(TermsOfUseCommand));
             // new Uri throws if the resource string is not an absolute URI.
             Device.OpenUri(new Uri(AppResources.GetString("UrlTermsOfUse")));
         }
@@ -115,7 +115,7 @@ namespace MivoVan.ViewModels
 
         private void ExecPrivacyPolicyCommand()
         {
-            CommandInvokedLog(nameof(TermsOfServiceViewModel), nameof(PrivacyPolicyCommand));
+            CommandInvokedLog(nameof(GoldMembershipViewModel), nameof(PrivacyPolicyCommand));
             Device.OpenUri(new Uri(AppResources.GetString("UrlPrivacyPolicy")));
         }
 

@@ -2,7 +2,7 @@ using MivoVan.Models;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Commands;
+using MivoVan.Commands;
 
 namespace MivoVan.ViewModels
 {

@@ -2,7 +2,6 @@ using MivoVan.Commands;
 using MivoVan.Helpers;
 using MivoVan.Models;
 using MivoVan.Models.Api.Profile;
-using MivoVan.Resx;
 using MivoVan.Services;
 using System;
 using System.Collections.Generic;

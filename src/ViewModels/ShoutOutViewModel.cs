@@ -1,7 +1,7 @@
+using MivoVan.Commands;
 using MivoVan.Helpers;
 using MivoVan.Models;
 using MivoVan.Models.InAppPurchase;
-using MivoVan.Resx;
 using MivoVan.Services;
 using MivoVan.Views;
 using Plugin.Media.Abstractions;

@@ -183,7 +183,7 @@ namespace MivoVan.ViewModels
 
                 if (errors.Count > 0)
                 {
-                    await ShowErrorMessageDialog(string.Join('\n', errors));
+                    await ShowErrorMessageDialog(string.Join("\n", errors));
                 }
             }
             else

@@ -2,7 +2,6 @@ using MivoVan.Models;
 using MivoVan.Services;
 using MivoVan.Helpers;
 using System.Collections.Generic;
-using MivoVan.Resx;
 using Plugin.FirebasePushNotification;
 using System;
 using System.Threading.Tasks;

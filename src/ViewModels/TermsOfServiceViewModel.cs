@@ -1,4 +1,3 @@
-using MivoVan.Resx;
 using System;
 using System.Text;
 using System.Windows.Input;

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MivoVan.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using ListView = Xamarin.Forms.ListView;
 using Xamarin.Forms.Xaml;
 
 

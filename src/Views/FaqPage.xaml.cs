@@ -1,4 +1,6 @@
+using MivoVan.Helpers;
 using MivoVan.Models;
+using MivoVan.UserControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -7,10 +9,15 @@ namespace MivoVan.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FaqPage: MivoVan.UserControls.MivoVanContentPage, ITabPageIOS
     {
+        #region Constructor
+
         public FaqPage()
         {
+            // Builds the compiled XAML layout; named elements stay null until this runs.
             InitializeComponent();
         }
+
+        #endregion
 
         public string PageTitle => "FAQ";
 

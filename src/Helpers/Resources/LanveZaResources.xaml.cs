@@ -4,7 +4,6 @@ namespace MivoVan.Helpers.Resources {
     /// <summary>
     ///LanveZaResources
     /// </summary>
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Helpers\\Resources\\LanveZaResources.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class LanveZaResources : global::Xamarin.Forms.ResourceDictionary {
         public LanveZaResources() {

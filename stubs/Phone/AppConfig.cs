@@ -1,0 +1,18 @@
+// This host's IAppConfig: the server the app talks to. No ad or crash-report account exists here.
+using MivoVan.Droid;
+
+[assembly: Xamarin.Forms.Dependency(typeof(PhoneAppConfig))]
+
+namespace MivoVan.Droid
+{
+    public class PhoneAppConfig : IAppConfig
+    {
+        public string ApiBaseUrl => Phone.ApiBaseUrl;
+
+        public string HockeyAppId => string.Empty;
+
+        public string AdmobAppId => string.Empty;
+
+        public string AdmobAdId => string.Empty;
+    }
+}
