@@ -177,14 +177,15 @@ namespace MivoVan.Services
 
         private async Task<BaseResponse> DeleteDeviceFcmTokenAsync(string deviceFcmToken, string accessToken)
         {
-            // This guard checks the stored token even when one was passed in, so without a stored
-            // token the call fails whatever was given.
-            if (string.IsNullOrWhiteSpace(this._credentialsService.AccessToken))
+            // The guard checks the token that will be sent, so a token passed in still works after
+            // the stored credentials are gone.
+            accessToken = accessToken ?? this._credentialsService.AccessToken;
+            if (string.IsNullOrWhiteSpace(accessToken))
             {
                 return BaseResponse.GetFailed("Missing auth token");
             }
 
-            return await this._proxy.RemoveDeviceFcmTokenAsync(accessToken ?? this._credentialsService.AccessToken, deviceFcmToken).ConfigureAwait(false); 
+            return await this._proxy.RemoveDeviceFcmTokenAsync(accessToken, deviceFcmToken).ConfigureAwait(false); 
         }
     }
 }

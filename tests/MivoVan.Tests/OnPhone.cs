@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Microsoft.AspNetCore.Builder;
+using MivoVan.Server;
+using MivoVan.UserControls;
+using MivoVan.ViewModels;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MivoVan.Tests
+{
+    /// <summary>
+    /// Runs a test body as a phone process would: the app, Xamarin.Forms and the stand-ins are
+    /// loaded afresh in a load context of their own, so no static state is shared with another
+    /// phone. The server stand-in runs once, in-process, and is shared. A body must be a static
+    /// lambda (it is run from the phone's copy of this assembly); it gets the server and the
+    /// phone's files folder (the same folder gives the same phone again).
+    /// </summary>
+    public static class OnPhone
+    {
+        static readonly Lazy<WebApplication> Server = new Lazy<WebApplication>(() => BackendServer.Start("http://127.0.0.1:0"));
+
+        public static string NewFolder() => Directory.CreateTempSubdirectory("mivovan-phone-").FullName;
+
+        public static Task Run(Func<WebApplication, string, Task> body) => Run(NewFolder(), body);
+
+        public static Task Run(string folder, Func<WebApplication, string, Task> body)
+        {
+            var process = new PhoneProcess();
+            var module = process.LoadFromAssemblyPath(typeof(OnPhone).Assembly.Location).ManifestModule;
+            var method = (MethodInfo)module.ResolveMethod(body.Method.MetadataToken);
+            var target = method.IsStatic ? null : Activator.CreateInstance(method.DeclaringType, true);
+            return (Task)method.Invoke(target, new object[] { Server.Value, folder });
+        }
+
+        sealed class PhoneProcess : AssemblyLoadContext
+        {
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                var shared = name.Name.StartsWith("xunit") || name.Name == "Server" || name.Name.StartsWith("Microsoft.TestPlatform");
+                return !shared && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// What a user of the phone sees and does; used inside a phone's body.
+    /// </summary>
+    public static class User
+    {
+        static readonly StringBuilder Printed = new StringBuilder();
+
+        /// <summary>
+        /// Starts the app on the phone, recording what it prints (the phone's screen).
+        /// </summary>
+        public static Task<App> Start(WebApplication server, string folder)
+        {
+            Console.SetOut(TextWriter.Synchronized(new StringWriter(Printed)));
+            return MivoVan.Droid.Phone.StartAsync(server.BaseUrl(), folder);
+        }
+
+        public static string Screen
+        {
+            get { lock (Printed) return Printed.ToString(); }
+        }
+
+        public static async Task Until(Func<bool> condition, string what, int seconds = 15)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!await Device.InvokeOnMainThreadAsync(condition))
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("Timed out waiting for: " + what + Environment.NewLine + Screen);
+                await Task.Delay(20);
+            }
+        }
+
+        /// <summary>
+        /// Runs a command on the main thread as a tap would; the returned task ends with its work.
+        /// </summary>
+        public static Task Tap(ICommand command, object parameter = null) => Device.InvokeOnMainThreadAsync(() =>
+        {
+            if (command is global::Commands.IAsyncCommand asyncCommand)
+                return asyncCommand.ExecuteAsync(parameter);
+
+            command.Execute(parameter);
+            return Task.CompletedTask;
+        });
+
+        public static T OnMain<T>(Func<T> read) => Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(read).GetAwaiter().GetResult() : read();
+
+        /// <summary>
+        /// The page on top of what is shown: the modal stack, else the current navigation page.
+        /// </summary>
+        public static Page TopPage(App app) => OnMain(() =>
+        {
+            var page = app.MainPage.Navigation.ModalStack.LastOrDefault() ?? app.MainPage;
+            while (true)
+            {
+                switch (page)
+                {
+                    case MasterDetailPage masterDetail: page = masterDetail.Detail; break;
+                    case NavigationPage navigation: page = navigation.CurrentPage; break;
+                    default: return page;
+                }
+            }
+        });
+
+        /// <summary>
+        /// Waits for the app's message dialog and returns its view model.
+        /// </summary>
+        public static async Task<MivoVanModalDialogViewModel> Dialog()
+        {
+            await Until(() => PopupNavigation.PopupStack.LastOrDefault() is MivoVanModalDialog, "a dialog");
+            return OnMain(() => (MivoVanModalDialogViewModel)PopupNavigation.PopupStack.Last().BindingContext);
+        }
+
+        public static async Task Answer(MivoVanModalDialogViewModel dialog, bool ok)
+        {
+            await Tap(ok ? dialog.OkButtonCommand : dialog.CancelButtonCommand);
+            await Until(() => !PopupNavigation.PopupStack.Any(), "the dialog to close");
+        }
+    }
+}
