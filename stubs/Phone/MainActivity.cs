@@ -24,19 +24,17 @@ namespace MivoVan.Droid
             LoadApplication(App);
         }
 
-        public void SetTitle(string title)
+        public void SetTitle(string title) => ShowTitle(title);
+
+        public void SetSubtitle(string subtitle) => System.Console.WriteLine("[subtitle] " + subtitle);
+
+        public void SetIcon(Android.Graphics.Bitmap bm) => ShowTitle("(" + bm?.File + ")");
+
+        void ShowTitle(string title)
         {
             if (title != _title)
                 System.Console.WriteLine("[title] " + title);
             _title = title;
-        }
-
-        public void SetSubtitle(string subtitle) => System.Console.WriteLine("[subtitle] " + subtitle);
-
-        public void SetIcon(Android.Graphics.Bitmap bm)
-        {
-            _title = null;
-            System.Console.WriteLine("[title] (" + bm?.File + ")");
         }
     }
 }

@@ -97,6 +97,8 @@ namespace MivoVan.Tests
             return Task.CompletedTask;
         });
 
+        public static Task Do(Action action) => Device.InvokeOnMainThreadAsync(action);
+
         public static T OnMain<T>(Func<T> read) => Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(read).GetAwaiter().GetResult() : read();
 
         /// <summary>
@@ -117,18 +119,45 @@ namespace MivoVan.Tests
         });
 
         /// <summary>
-        /// Waits for the app's message dialog and returns its view model.
+        /// Waits for the app's message dialog and returns its view model. With a title, other
+        /// dialogs that come first (errors of screens behind) are closed with their first button.
         /// </summary>
-        public static async Task<MivoVanModalDialogViewModel> Dialog()
+        public static async Task<MivoVanModalDialogViewModel> Dialog(string title = null)
         {
-            await Until(() => PopupNavigation.PopupStack.LastOrDefault() is MivoVanModalDialog, "a dialog");
-            return OnMain(() => (MivoVanModalDialogViewModel)PopupNavigation.PopupStack.Last().BindingContext);
+            while (true)
+            {
+                await Until(() => PopupNavigation.PopupStack.LastOrDefault() is MivoVanModalDialog, "a dialog " + title);
+                var dialog = OnMain(() => (MivoVanModalDialogViewModel)PopupNavigation.PopupStack.Last().BindingContext);
+
+                if (title == null || dialog.Title == title)
+                    return dialog;
+
+                await Answer(dialog, ok: true);
+            }
+        }
+
+        /// <summary>
+        /// Closes whatever dialogs come (with their first button) until the condition holds.
+        /// </summary>
+        public static async Task CloseDialogsUntil(Func<bool> condition, string what)
+        {
+            var end = DateTime.UtcNow.AddSeconds(15);
+            while (!OnMain(condition))
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("Timed out waiting for: " + what + Environment.NewLine + Screen);
+
+                if (OnMain(() => PopupNavigation.PopupStack.LastOrDefault() is MivoVanModalDialog))
+                    await Answer(await Dialog(), ok: true);
+                else
+                    await Task.Delay(20);
+            }
         }
 
         public static async Task Answer(MivoVanModalDialogViewModel dialog, bool ok)
         {
             await Tap(ok ? dialog.OkButtonCommand : dialog.CancelButtonCommand);
-            await Until(() => !PopupNavigation.PopupStack.Any(), "the dialog to close");
+            await Until(() => !PopupNavigation.PopupStack.Any(popup => popup.BindingContext == dialog), "the dialog to close");
         }
     }
 }
