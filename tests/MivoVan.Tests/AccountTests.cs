@@ -34,6 +34,26 @@ namespace MivoVan.Tests
             return (LoginViewModel)TopPage(app).BindingContext;
         }
 
+        static async Task<SignUpViewModel> SignUpScreen(App app)
+        {
+            await Tap(((WelcomeViewModel)TopPage(app).BindingContext).NavigateSignUpCommand);
+            await Until(() => TopPage(app) is SignUpPage, "the sign-up page");
+            return (SignUpViewModel)TopPage(app).BindingContext;
+        }
+
+        /// <summary>
+        /// Fills the sign-up form as it must be for the sign-up to go through.
+        /// </summary>
+        static Task FillSignUp(SignUpViewModel signUp, string name, string email) => Do(() =>
+        {
+            signUp.Username = name;
+            signUp.Email = email;
+            signUp.Password = Password;
+            signUp.ConfirmPassword = Password;
+            signUp.AgreeToTerms = true;
+            signUp.IsUserAdult = true;
+        });
+
         static async Task LogIn(App app, string userName)
         {
             var login = await LoginScreen(app);
@@ -46,20 +66,10 @@ namespace MivoVan.Tests
         public Task SignUpRegistersLogsInAndOpensTheProfileEditor() => OnPhone.Run(static async (server, files) =>
         {
             var app = await Start(server, files);
-            await Tap(((WelcomeViewModel)TopPage(app).BindingContext).NavigateSignUpCommand);
-            await Until(() => TopPage(app) is SignUpPage, "the sign-up page");
-            var signUp = (SignUpViewModel)TopPage(app).BindingContext;
+            var signUp = await SignUpScreen(app);
             var name = NewUserName();
 
-            await Do(() =>
-            {
-                signUp.Username = name;
-                signUp.Email = name + "@mail.example";
-                signUp.Password = Password;
-                signUp.ConfirmPassword = Password;
-                signUp.AgreeToTerms = true;
-                signUp.IsUserAdult = true;
-            });
+            await FillSignUp(signUp, name, name + "@mail.example");
             await Tap(signUp.SignUpCommand);
 
             await Until(() => app.MainPage is MasterHomePage && TopPage(app) is ProfileEditPage, "the profile editor on the home page");
@@ -72,17 +82,15 @@ namespace MivoVan.Tests
         public Task SignUpChecksTheFormBeforeSendingIt() => OnPhone.Run(static async (server, files) =>
         {
             var app = await Start(server, files);
-            await Tap(((WelcomeViewModel)TopPage(app).BindingContext).NavigateSignUpCommand);
-            await Until(() => TopPage(app) is SignUpPage, "the sign-up page");
-            var signUp = (SignUpViewModel)TopPage(app).BindingContext;
+            var signUp = await SignUpScreen(app);
             var name = NewUserName();
 
+            await FillSignUp(signUp, name, "not an e-mail");
             await Do(() =>
             {
-                signUp.Username = name;
-                signUp.Email = "not an e-mail";
-                signUp.Password = Password;
                 signUp.ConfirmPassword = Password + "x";
+                signUp.AgreeToTerms = false;
+                signUp.IsUserAdult = false;
             });
             var attempt = Tap(signUp.SignUpCommand);
             var dialog = await Dialog("Error");
@@ -101,19 +109,9 @@ namespace MivoVan.Tests
         {
             var taken = NewAccount(server);
             var app = await Start(server, files);
-            await Tap(((WelcomeViewModel)TopPage(app).BindingContext).NavigateSignUpCommand);
-            await Until(() => TopPage(app) is SignUpPage, "the sign-up page");
-            var signUp = (SignUpViewModel)TopPage(app).BindingContext;
+            var signUp = await SignUpScreen(app);
 
-            await Do(() =>
-            {
-                signUp.Username = taken.UserName;
-                signUp.Email = NewUserName() + "@mail.example";
-                signUp.Password = Password;
-                signUp.ConfirmPassword = Password;
-                signUp.AgreeToTerms = true;
-                signUp.IsUserAdult = true;
-            });
+            await FillSignUp(signUp, taken.UserName, NewUserName() + "@mail.example");
             var attempt = Tap(signUp.SignUpCommand);
             var dialog = await Dialog("Error");
             Assert.Contains(taken.UserName, dialog.Message);
@@ -131,7 +129,7 @@ namespace MivoVan.Tests
 
             await LogIn(app, account.Email);
 
-            Assert.Equal(account.UserName == null ? null : account.Email, Credentials.UserName);
+            Assert.Equal(account.Email, Credentials.UserName);
             Assert.Equal(account.Id, Credentials.UserGuid);
             Assert.Equal(account.Id, server.GetStore().UserOfToken(Credentials.AccessToken));
             Assert.Contains("[page] MasterHomePage", Screen);

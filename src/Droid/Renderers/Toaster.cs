@@ -2,6 +2,8 @@ using Android.Widget;
 using MivoVan.Models;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(MivoVan.Droid.Renderers.Toaster))]
+
 namespace MivoVan.Droid.Renderers
 {
     public class Toaster : IToast
