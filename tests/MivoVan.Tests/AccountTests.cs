@@ -265,7 +265,7 @@ namespace MivoVan.Tests
 
             var login = (LoginViewModel)TopPage(app).BindingContext;
             await Do(() => { login.Username = account.UserName; login.Password = Password; });
-            var attempt = Tap(login.LoginCommand);
+            _ = Tap(login.LoginCommand);
             Assert.Equal("The user name or password is incorrect.", (await Dialog("Error")).Message);
         });
 
