@@ -220,15 +220,16 @@ namespace MivoVan.Tests
         });
 
         [Fact]
-        public Task ASecondStartWithTheSavedLoginOpensHomeWithItsTabs()
+        public async Task ASecondStartWithTheSavedLoginOpensHomeWithItsTabs()
         {
             var folder = OnPhone.NewFolder();
 
-            return OnPhone.Run(folder, static async (server, files) =>
+            await OnPhone.Run(folder, static async (server, files) =>
             {
                 var app = await Start(server, files);
                 await LogIn(app, NewAccount(server).UserName);
-            }).ContinueWith(_ => OnPhone.Run(folder, static async (server, files) =>
+            });
+            await OnPhone.Run(folder, static async (server, files) =>
             {
                 var tokens = server.GetStore().Tokens.Count;
                 var app = await Start(server, files);
@@ -239,7 +240,7 @@ namespace MivoVan.Tests
                     OnMain(() => tabs.Children.Select(tab => tab.GetType()).ToArray()));
                 await Until(() => server.GetChatHub().IsConnected(Credentials.UserGuid), "the chat connection");
                 Assert.Equal(tokens, server.GetStore().Tokens.Count);
-            })).Unwrap();
+            });
         }
 
         [Fact]

@@ -14,11 +14,11 @@ namespace MivoVan.Tests
     public class StartTests
     {
         [Fact]
-        public Task FirstStartShowsWelcomeAndLeavingItShowsLoginOnTheNextStart()
+        public async Task FirstStartShowsWelcomeAndLeavingItShowsLoginOnTheNextStart()
         {
             var folder = OnPhone.NewFolder();
 
-            return OnPhone.Run(folder, static async (server, files) =>
+            await OnPhone.Run(folder, static async (server, files) =>
             {
                 var app = await Start(server, files);
 
@@ -29,12 +29,13 @@ namespace MivoVan.Tests
                 await Tap(((WelcomeViewModel)welcome.BindingContext).NavigateLoginCommand);
 
                 await Until(() => TopPage(app) is LoginPage, "the login page");
-            }).ContinueWith(_ => OnPhone.Run(folder, static async (server, files) =>
+            });
+            await OnPhone.Run(folder, static async (server, files) =>
             {
                 var app = await Start(server, files);
 
                 Assert.IsType<LoginPage>(TopPage(app));
-            })).Unwrap();
+            });
         }
 
         [Fact]
