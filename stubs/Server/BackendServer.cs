@@ -39,6 +39,7 @@ public static class BackendServer
 
         app.MapAccounts();
         app.MapSubscriptions();
+        app.MapUsersShared();
         app.MapChatHub();
         return app;
     }

@@ -152,6 +152,7 @@ public sealed partial class Store
             foreach (var t in deviceTokens.Values.Where(t => t.UserId == userId).ToList()) deviceTokens.Remove(t.Token);
             subscriptions.RemoveAll(s => s.UserId == userId);
             passwordResets.RemoveAll(r => r.UserId == userId);
+            DeleteProfileData(userId);
         }
         AccountDeleted?.Invoke(account);
         return true;

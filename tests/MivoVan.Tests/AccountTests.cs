@@ -10,30 +10,12 @@ using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
 using Xunit;
 using static MivoVan.Tests.User;
+using static MivoVan.Tests.Accounts;
 
 namespace MivoVan.Tests
 {
     public class AccountTests
     {
-        const string Password = "secret1";
-
-        static string NewUserName() => "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        static Account NewAccount(WebApplication server)
-        {
-            var name = NewUserName();
-            return server.GetStore().Register(name + "@mail.example", name, Password).Account;
-        }
-
-        static ICredentialsService Credentials => DependencyService.Get<ICredentialsService>();
-
-        static async Task<LoginViewModel> LoginScreen(App app)
-        {
-            await Tap(((WelcomeViewModel)TopPage(app).BindingContext).NavigateLoginCommand);
-            await Until(() => TopPage(app) is LoginPage, "the login page");
-            return (LoginViewModel)TopPage(app).BindingContext;
-        }
-
         static async Task<SignUpViewModel> SignUpScreen(App app)
         {
             await Tap(((WelcomeViewModel)TopPage(app).BindingContext).NavigateSignUpCommand);
@@ -53,14 +35,6 @@ namespace MivoVan.Tests
             signUp.AgreeToTerms = true;
             signUp.IsUserAdult = true;
         });
-
-        static async Task LogIn(App app, string userName)
-        {
-            var login = await LoginScreen(app);
-            await Do(() => { login.Username = userName; login.Password = Password; });
-            await Tap(login.LoginCommand);
-            await Until(() => app.MainPage is MasterHomePage, "the home page");
-        }
 
         [Fact]
         public Task SignUpRegistersLogsInAndOpensTheProfileEditor() => OnPhone.Run(static async (server, files) =>
@@ -210,7 +184,7 @@ namespace MivoVan.Tests
             await Until(() => hub.IsConnected(account.Id), "the chat connection");
             Assert.NotEmpty(server.GetStore().DeviceTokensOf(account.Id));
 
-            var menu = (MenuPageMasterViewModel)OnMain(() => ((MasterHomePage)app.MainPage).Master.BindingContext);
+            var menu = Menu(app);
             await Tap(menu.LogOutCommand);
 
             await Until(() => TopPage(app) is LoginPage, "the login page");
@@ -250,7 +224,7 @@ namespace MivoVan.Tests
             var app = await Start(server, files);
             await LogIn(app, account.UserName);
 
-            var menu = (MenuPageMasterViewModel)OnMain(() => ((MasterHomePage)app.MainPage).Master.BindingContext);
+            var menu = Menu(app);
             await Tap(menu.AccountCommand);
             await Until(() => TopPage(app) is ProfileEditPage, "the profile editor");
             var editor = (ProfileEditViewModel)TopPage(app).BindingContext;

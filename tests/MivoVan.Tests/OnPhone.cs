@@ -8,8 +8,10 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.AspNetCore.Builder;
 using MivoVan.Server;
+using MivoVan.Services;
 using MivoVan.UserControls;
 using MivoVan.ViewModels;
+using MivoVan.Views;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -159,5 +161,48 @@ namespace MivoVan.Tests
             await Tap(ok ? dialog.OkButtonCommand : dialog.CancelButtonCommand);
             await Until(() => !PopupNavigation.PopupStack.Any(popup => popup.BindingContext == dialog), "the dialog to close");
         }
+    }
+
+    /// <summary>
+    /// Accounts on the server stand-in and logging in through the app, as a user would.
+    /// </summary>
+    public static class Accounts
+    {
+        public const string Password = "secret1";
+
+        public static string NewUserName() => "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public static Account NewAccount(WebApplication server)
+        {
+            var name = NewUserName();
+            return server.GetStore().Register(name + "@mail.example", name, Password).Account;
+        }
+
+        public static ICredentialsService Credentials => DependencyService.Get<ICredentialsService>();
+
+        public static async Task<LoginViewModel> LoginScreen(App app)
+        {
+            await User.Tap(((WelcomeViewModel)User.TopPage(app).BindingContext).NavigateLoginCommand);
+            await User.Until(() => User.TopPage(app) is LoginPage, "the login page");
+            return (LoginViewModel)User.TopPage(app).BindingContext;
+        }
+
+        public static async Task LogIn(App app, string userName)
+        {
+            var login = await LoginScreen(app);
+            await User.Do(() => { login.Username = userName; login.Password = Password; });
+            await User.Tap(login.LoginCommand);
+            await User.Until(() => app.MainPage is MasterHomePage, "the home page");
+        }
+
+        /// <summary>Starts the app on a new phone and logs the account in; the home page is shown.</summary>
+        public static async Task<App> StartLoggedIn(WebApplication server, string folder, Account account)
+        {
+            var app = await User.Start(server, folder);
+            await LogIn(app, account.UserName);
+            return app;
+        }
+
+        public static MenuPageMasterViewModel Menu(App app) => User.OnMain(() => (MenuPageMasterViewModel)((MasterHomePage)app.MainPage).Master.BindingContext);
     }
 }
