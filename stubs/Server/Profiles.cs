@@ -156,11 +156,29 @@ public static class Users
     /// <summary>The absolute URL under which the server serves a stored image, on the address the request came to.</summary>
     public static string ImageUrl(this HttpContext ctx, StoredImage image) => $"{ctx.Request.Scheme}://{ctx.Request.Host}/images/{image.Id}";
 
-    /// <summary>The stored images (no token: image controls fetch them by URL) and the profile options.</summary>
+    /// <summary>
+    /// The stored images (no token: image controls fetch them by URL), the profile options, one user, and the lists
+    /// of favourites, admirers and blocked users.
+    /// </summary>
     public static void MapUsersShared(this WebApplication app)
     {
         app.MapGet("images/{id:guid}", (Guid id, Store store) => store.GetImage(id) is { } image ? Results.Bytes(image.Bytes, image.ContentType) : Results.NotFound());
-        app.MapGet("api/profile/options", () => Results.Json(new { ProfileOptions.Attributes }, BackendServer.Json)).RequireBearer();
+        var api = app.MapGroup("api").RequireBearer();
+        api.MapGet("profile/options", () => Results.Json(new { ProfileOptions.Attributes }, BackendServer.Json));
+        api.MapGet("user/{userId:guid}", (Guid userId, HttpContext ctx) => ctx.Simple(ctx.Caller(), userId) is { } user
+            ? Results.Json(user, BackendServer.Json) : Api.Error("The user does not exist.", StatusCodes.Status404NotFound));
+        api.MapGet("profile/FavoriteUser", (HttpContext ctx, Store store) => ctx.List(store.FavoritesOf(ctx.Caller())));
+        api.MapGet("profile/Admirers", (HttpContext ctx, Store store) => ctx.List(store.AdmirersOf(ctx.Caller())));
+        api.MapGet("profile/blockeduser", (HttpContext ctx, Store store) => ctx.List(store.BlockedBy(ctx.Caller()), withBlocked: true));
+    }
+
+    /// <summary>The users as the caller sees them, as a JSON array; users blocked either way are left out unless asked for.</summary>
+    public static IResult List(this HttpContext ctx, IEnumerable<Guid> userIds, bool withBlocked = false)
+    {
+        var me = ctx.Caller();
+        var store = ctx.RequestServices.GetRequiredService<Store>();
+        return Results.Json(userIds.Where(id => withBlocked || !store.IsBlockedEitherWay(me, id))
+            .Select(id => ctx.Simple(me, id)).OfType<SimpleUserModel>().ToList(), BackendServer.Json);
     }
 }
 
