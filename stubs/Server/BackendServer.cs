@@ -40,6 +40,7 @@ public static class BackendServer
         app.MapAccounts();
         app.MapSubscriptions();
         app.MapUsersShared();
+        app.MapProfile();
         app.MapChatHub();
         return app;
     }
