@@ -41,6 +41,7 @@ public static class BackendServer
         app.MapSubscriptions();
         app.MapUsersShared();
         app.MapSettings();
+        app.MapProfile();
         app.MapChatHub();
         return app;
     }
