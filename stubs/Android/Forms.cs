@@ -206,7 +206,9 @@ namespace Xamarin.Forms.Platform.Android
             if (page == null)
                 return;
 
-            Follow(page);
+            // Forms itself shows a container's current page, and that page's own current page.
+            for (var shown = page; shown != null; shown = (shown as IPageContainer<Page>)?.CurrentPage)
+                Follow(shown);
             page.SendAppearing();
 
             if (page is MasterDetailPage masterDetail)
