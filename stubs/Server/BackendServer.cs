@@ -43,6 +43,7 @@ public static class BackendServer
         app.MapSettings();
         app.MapProfile();
         app.MapChatHub();
+        app.MapFeed();
         return app;
     }
 
