@@ -57,7 +57,7 @@ namespace MivoVan.Tests
 
             await Do(() => settings.ShoutEnabled = false);
             await Answer(await Dialog(), ok: true);
-            await Until(() => !server.GetStore().ProfileOf(account.Id).ShoutOutEnabled, "shout-outs off on the server");
+            await Until(() => !server.GetStore().ProfileOf(account.Id).ShoutOutEnabled && !settings.IsBusy, "shout-outs off on the server");
 
             await Do(() => settings.ShoutEnabled = true);
             await Until(() => server.GetStore().ProfileOf(account.Id).ShoutOutEnabled, "shout-outs on again on the server");
