@@ -24,6 +24,9 @@ namespace MivoVan.Services
         public Task<BaseResponse> UpdateAsync(string token, ProfileUpdateDto profile) =>
             SafeRunner.SafeApiRun(() => SendAsync<BaseResponse>(token, HttpMethod.Put, EndpointProfile, profile, null));
 
+        public Task<BaseResponse> UpdateLocationAsync(string token, Models.Location location) =>
+            SafeRunner.SafeApiRun(() => SendAsync<BaseResponse>(token, HttpMethod.Post, EndpointProfileLocation, location, null));
+
         public Task<ProfileOptionsResponse> GetOptionsAsync(string token) =>
             SafeRunner.SafeApiRun(() => SendAsync(token, HttpMethod.Get, EndpointProfileOptions, null, JsonConvert.DeserializeObject<ProfileOptionsResponse>));
 

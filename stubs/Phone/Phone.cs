@@ -40,6 +40,8 @@ namespace MivoVan.Droid
         static async Task Main(string[] args)
         {
             var apiBaseUrl = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("MIVOVAN_API_BASE_URL") ?? DefaultApiBaseUrl;
+            // The phone's position, "lat,lon"; without it the phone has none.
+            Plugin.Geolocator.GeolocatorImplementation.SetPosition(Environment.GetEnvironmentVariable("MIVOVAN_POSITION"));
 
             await StartAsync(apiBaseUrl, args.Length > 1 ? args[1] : null);
             Console.WriteLine("[phone] running against " + ApiBaseUrl + "; Ctrl+C stops it");
