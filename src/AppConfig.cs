@@ -8,6 +8,7 @@ namespace MivoVan
         internal static string HockeyAppId => _instance.HockeyAppId;
         internal static string AdmobAppId => _instance.AdmobAppId;
         internal static string AdmobAdId => _instance.AdmobAdId;
+        internal static string GoogleMapsBaseUrl => _instance.GoogleMapsBaseUrl;
         internal static string GoogleMapsApiKey => "YOUR_GOOGLE_MAPS_API_KEY";
 
         /// <summary>

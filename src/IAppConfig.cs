@@ -12,5 +12,10 @@ namespace MivoVan
         string AdmobAppId { get; }
 
         string AdmobAdId { get; }
+
+        /// <summary>
+        /// The address of the geocoding web service; null for the public one.
+        /// </summary>
+        string GoogleMapsBaseUrl { get; }
     }
 }

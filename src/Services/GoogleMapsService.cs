@@ -7,12 +7,13 @@ using MivoVan.Helpers;
 namespace MivoVan.Services
 {
     /// <summary>
-    /// Calls the public Geocoding web service; both public methods go through SafeRunner so callers
-    /// get a response object rather than a raw HTTP failure.
+    /// Calls the Geocoding web service (the public one unless IAppConfig names another address);
+    /// both public methods go through SafeRunner so callers get a response object rather than a
+    /// raw HTTP failure.
     /// </summary>
     public class GoogleMapsService
     {
-        const string BaseUrl = "https://maps.googleapis.com/maps/api/";
+        static string BaseUrl => AppConfig.GoogleMapsBaseUrl ?? "https://maps.googleapis.com/maps/api/";
         const string GeocodeEndPoint = "geocode/json?";
      
         public async Task<GeocodeResponse> GetGeocodeAsync(string locationName)

@@ -1,4 +1,4 @@
-// This host's IAppConfig: the server the app talks to. No ad or crash-report account exists here.
+// This host's IAppConfig: the server the app talks to, which also answers the geocoding calls. No ad or crash-report account exists here.
 using MivoVan.Droid;
 
 [assembly: Xamarin.Forms.Dependency(typeof(PhoneAppConfig))]
@@ -14,5 +14,8 @@ namespace MivoVan.Droid
         public string AdmobAppId => string.Empty;
 
         public string AdmobAdId => string.Empty;
+
+        /// <summary>The server stand-in answers the geocoding calls too.</summary>
+        public string GoogleMapsBaseUrl => Phone.ApiBaseUrl;
     }
 }
