@@ -40,6 +40,7 @@ public static class BackendServer
         app.MapAccounts();
         app.MapSubscriptions();
         app.MapUsersShared();
+        app.MapHome();
         app.MapChatHub();
         return app;
     }
