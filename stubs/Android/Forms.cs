@@ -238,6 +238,10 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         static void Follow(Page page)
         {
+            // The page shown inside one may swap pages too (a tab page at the root of a navigation page).
+            if (page is NavigationPage || page is TabbedPage)
+                Follow(Current(page));
+
             if (!(page is NavigationPage || page is TabbedPage || page is MasterDetailPage) || Followed.TryGetValue(page, out _))
                 return;
 
