@@ -206,9 +206,7 @@ namespace Xamarin.Forms.Platform.Android
             if (page == null)
                 return;
 
-            // Forms itself shows a container's current page, and that page's own current page.
-            for (var shown = page; shown != null; shown = (shown as IPageContainer<Page>)?.CurrentPage)
-                Follow(shown);
+            Follow(page);
             page.SendAppearing();
 
             if (page is MasterDetailPage masterDetail)
@@ -240,6 +238,10 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         static void Follow(Page page)
         {
+            // The page shown inside one may swap pages too (a tab page at the root of a navigation page).
+            if (page is NavigationPage || page is TabbedPage)
+                Follow(Current(page));
+
             if (!(page is NavigationPage || page is TabbedPage || page is MasterDetailPage) || Followed.TryGetValue(page, out _))
                 return;
 

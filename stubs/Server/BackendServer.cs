@@ -42,6 +42,7 @@ public static class BackendServer
         app.MapUsersShared();
         app.MapSettings();
         app.MapProfile();
+        app.MapHome();
         app.MapChatHub();
         app.MapFeed();
         return app;
