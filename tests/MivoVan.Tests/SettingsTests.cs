@@ -52,7 +52,7 @@ namespace MivoVan.Tests
             var question = await Dialog();
             Assert.Equal("Are you sure you want to stop receiving Shout-Out!! messages?", question.Message);
             await Answer(question, ok: false);
-            await Until(() => settings.ShoutEnabled, "the switch to flip back");
+            await Until(() => settings.ShoutEnabled && !settings.IsBusy, "the switch to flip back");
             Assert.True(server.GetStore().ProfileOf(account.Id).ShoutOutEnabled);
 
             await Do(() => settings.ShoutEnabled = false);
