@@ -27,12 +27,12 @@ namespace MivoVan.Tests
         /// <summary>
         /// A place of a test's own for its users, far from other tests' users on the shared server.
         /// </summary>
-        static (double Lat, double Lon) NewSpot() => (Rng.NextDouble() * 100 - 50, Rng.NextDouble() * 340 - 170);
+        internal static (double Lat, double Lon) NewSpot() => (Rng.NextDouble() * 100 - 50, Rng.NextDouble() * 340 - 170);
 
         /// <summary>
         /// A new account km kilometres north of the spot, an adult unless the change says otherwise.
         /// </summary>
-        static Account UserAt(WebApplication server, (double Lat, double Lon) spot, double km, Func<Profile, Profile> change = null)
+        internal static Account UserAt(WebApplication server, (double Lat, double Lon) spot, double km, Func<Profile, Profile> change = null)
         {
             var account = NewAccount(server);
             var placed = new Func<Profile, Profile>(p => p with { Latitude = spot.Lat + km / 111.2, Longitude = spot.Lon, DateOfBirth = Born(30) });
@@ -42,15 +42,15 @@ namespace MivoVan.Tests
 
         static DateTime Born(int yearsAgo) => DateTime.UtcNow.Date.AddYears(-yearsAgo).AddDays(-1);
 
-        static void PhoneAt(double lat, double lon) =>
+        internal static void PhoneAt(double lat, double lon) =>
             GeolocatorImplementation.SetPosition(new Plugin.Geolocator.Abstractions.Position(lat, lon));
 
         static void Gold(WebApplication server, Account account) =>
             server.GetStore().AddSubscription(account.Id, "gold_membership_1_month", "token", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(29));
 
-        static MainTabbedPage Tabs(App app) => OnMain(() => (MainTabbedPage)((NavigationPage)((MasterHomePage)app.MainPage).Detail).RootPage);
+        internal static MainTabbedPage Tabs(App app) => OnMain(() => (MainTabbedPage)((NavigationPage)((MasterHomePage)app.MainPage).Detail).RootPage);
 
-        static T Tab<T>(App app) where T : BaseViewModel => OnMain(() => Tabs(app).Children.Select(tab => tab.BindingContext).OfType<T>().Single());
+        internal static T Tab<T>(App app) where T : BaseViewModel => OnMain(() => Tabs(app).Children.Select(tab => tab.BindingContext).OfType<T>().Single());
 
         static async Task<T> Select<T>(App app) where T : BaseViewModel
         {
@@ -196,7 +196,7 @@ namespace MivoVan.Tests
             Assert.DoesNotContain(OnMain(() => home.Items.ToList()), item => item.Type == TempletEnum.Ad);
         });
 
-        static async Task<FilterViewModel> OpenFilter(App app, HomeViewModel home)
+        internal static async Task<FilterViewModel> OpenFilter(App app, HomeViewModel home)
         {
             await Do(() => home.FilterCommand.Execute(null));
             await CloseDialogsUntil(() => TopPage(app) is FilterPage, "the filter page");

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using MivoVan.Models;
 using MivoVan.Server;
 using MivoVan.Services;
 using MivoVan.ViewModels;
@@ -26,6 +27,16 @@ namespace MivoVan.Tests
             await Tap(Menu(app).GoldCommand);
             await Until(() => TopPage(app) is GoldMembershipPage, "the gold membership page");
             return (GoldMembershipViewModel)TopPage(app).BindingContext;
+        }
+
+        /// <summary>
+        /// Waits for Home's first page of 10 rows, then scrolls to its last row for the next 10.
+        /// </summary>
+        static async Task TwoPages(HomeViewModel home)
+        {
+            await Until(() => !home.RefreshCommandBusy && home.Items.Count == 10, "the first page on Home");
+            await Tap(home.ItemAppearingCommand, OnMain(() => home.Items.Last()));
+            await Until(() => home.Items.Count(item => item.Type != TempletEnum.Ad) == 20, "the second page on Home");
         }
 
         [Fact]
@@ -87,8 +98,15 @@ namespace MivoVan.Tests
         [Fact]
         public Task BuyingGoldThatTheStoreApprovesSavesItAndUnlocksGold() => OnPhone.Run(static async (server, files) =>
         {
+            var spot = HomeTests.NewSpot();
+            for (var i = 0; i < 60; i++)
+                HomeTests.UserAt(server, spot, 1 + i * 0.1);
+            HomeTests.PhoneAt(spot.Lat, spot.Lon);
             var account = NewAccount(server);
             var app = await StartLoggedIn(server, files, account);
+            var home = HomeTests.Tab<HomeViewModel>(app);
+            await TwoPages(home);
+            Assert.Equal(TempletEnum.Ad, OnMain(() => home.Items[17].Type));
             var gold = await GoldScreen(app);
             var bought = InAppBillingImplementation.GrantPurchaseForTest(Purchases.GetSkuGoldMembership(3), ItemType.Subscription);
 
@@ -106,6 +124,10 @@ namespace MivoVan.Tests
 
             await Tap(gold.CloseCommand);
             await Until(() => !app.MainPage.Navigation.ModalStack.Any(), "the gold page to close");
+            await Tap(home.RefreshCommand);
+            await TwoPages(home);
+            Assert.DoesNotContain(OnMain(() => home.Items.ToList()), item => item.Type == TempletEnum.Ad);
+            Assert.True((await HomeTests.OpenFilter(app, home)).IsUserGold);
         });
     }
 }
