@@ -254,6 +254,10 @@ namespace Xamarin.Forms.Platform.Android
                 if (e.PropertyName == property && IsShown(page))
                     Show(Current(page));
             };
+
+            // One shown inside another (the home page's tabs in its navigation page) swaps its own.
+            if (Current(page) is Page current)
+                Follow(current);
         }
 
         static Page Current(Page page) =>

@@ -41,6 +41,7 @@ public static class BackendServer
         app.MapSubscriptions();
         app.MapUsersShared();
         app.MapChatHub();
+        app.MapChat();
         return app;
     }
 
