@@ -45,6 +45,7 @@ public static class BackendServer
         app.MapHome();
         app.MapChatHub();
         app.MapFeed();
+        app.MapChat();
         return app;
     }
 
