@@ -46,6 +46,7 @@ public static class BackendServer
         app.MapChatHub();
         app.MapFeed();
         app.MapChat();
+        app.MapShouts();
         return app;
     }
 

@@ -66,7 +66,7 @@ namespace MivoVan.Tests
         static Account PeerOf(WebApplication server, string files) =>
             UserOf(server, Path.Combine(Path.GetDirectoryName(files), Path.GetFileName(files) == "a" ? "b" : "a"));
 
-        static async Task<ChatRoomsViewModel> OpenInbox(App app)
+        internal static async Task<ChatRoomsViewModel> OpenInbox(App app)
         {
             var tabs = OnMain(() => (MainTabbedPage)((NavigationPage)((MasterHomePage)app.MainPage).Detail).CurrentPage);
             var inbox = OnMain(() => tabs.Children.OfType<ChatRoomsPage>().Single());
@@ -101,7 +101,7 @@ namespace MivoVan.Tests
         /// receiver (created on first contact, smaller user id first as the app does) and the
         /// message row; the server then tells the receiver's app to pull.
         /// </summary>
-        static MessageChatRow Message(WebApplication server, Account from, Account to, string content, int type = 0)
+        internal static MessageChatRow Message(WebApplication server, Account from, Account to, string content, int type = 0)
         {
             var store = server.GetStore();
             var room = store.GroupChats.FirstOrDefault(r => r.HasPart(from.Id) && r.HasPart(to.Id));

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MivoVan.Models;
 using MivoVan.Server;
 using MivoVan.Services;
+using MivoVan.UserControls;
 using MivoVan.ViewModels;
 using MivoVan.Views;
 using Plugin.InAppBilling;
@@ -129,5 +130,120 @@ namespace MivoVan.Tests
             Assert.DoesNotContain(OnMain(() => home.Items.ToList()), item => item.Type == TempletEnum.Ad);
             Assert.True((await HomeTests.OpenFilter(app, home)).IsUserGold);
         });
+    
+        /// <summary>
+        /// Opens ShoutOutPage from the menu.
+        /// </summary>
+        static async Task<ShoutOutViewModel> ShoutOutScreen(App app)
+        {
+            await Tap(Menu(app).ShoutOutCommand);
+            await CloseDialogsUntil(() => TopPage(app) is ShoutOutPage, "the shout-out page");
+            return (ShoutOutViewModel)TopPage(app).BindingContext;
+        }
+
+        /// <summary>
+        /// Taps the page's location field, which opens LocationPickPage at the phone's position, and
+        /// closes the picker once it has named the place.
+        /// </summary>
+        static async Task PickLocation(App app, ShoutOutViewModel shout, string place)
+        {
+            var field = OnMain(() => ((ShoutOutPage)TopPage(app)).FindByName<MivoVanLocationPick>("locPick").Children.First(view => view.GestureRecognizers.Any()));
+            await Do(() => field.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(field));
+            await Until(() => TopPage(app) is LocationPickPage, "the location picker");
+            var picker = (LocationPickViewModel)TopPage(app).BindingContext;
+            await Until(() => picker.LocationName == place && !picker.IsBusy, "the phone's place");
+            await Tap(picker.CloseCommand);
+            await Until(() => TopPage(app) is ShoutOutPage && shout.Text == place, "the place on the shout-out page");
+        }
+
+        static Task<MivoVanModalDialogViewModel> Purchase(ShoutOutViewModel shout) => Task.Run(async () =>
+        {
+            await Tap(shout.PurchaseCommand);
+            return await Dialog();
+        });
+
+        /// <summary>
+        /// Linz, a place the geocoding stand-in knows; shout receivers are put north of it.
+        /// </summary>
+        static readonly (double Lat, double Lon) Linz = (48.3069, 14.2858);
+
+        [Fact]
+        public Task AShoutOutNeedsARadiusATextOrPhotoAndALocation() => OnPhone.Run(static async (server, files) =>
+        {
+            HomeTests.PhoneAt(Linz.Lat, Linz.Lon);
+            var app = await StartLoggedIn(server, files, NewAccount(server));
+            var shout = await ShoutOutScreen(app);
+
+            var dialog = await Purchase(shout);
+            Assert.Equal(("Purchase", "Select radius"), (dialog.Title, dialog.Message));
+            await Answer(dialog, ok: true);
+
+            await Do(() => shout.Radius = shout.Radiuses[0]);
+            dialog = await Purchase(shout);
+            Assert.Equal(("Shout-Out!!", "Enter text or photo to purchase."), (dialog.Title, dialog.Message));
+            await Answer(dialog, ok: true);
+
+            await Do(() => shout.NewMessageText = "Party at the lake!");
+            dialog = await Purchase(shout);
+            Assert.Equal("Pick a location to send from.", dialog.Message);
+            await Answer(dialog, ok: true);
+
+            await PickLocation(app, shout, "Linz, Austria");
+            Assert.Equal(Linz, (Math.Round(App.LastLocation.Latitude, 4), Math.Round(App.LastLocation.Longitude, 4)));
+        });
+
+        [Fact]
+        public Task AShoutOutTheStoreDoesNotPayForIsNotSent() => OnPhone.Run(static async (server, files) =>
+        {
+            HomeTests.PhoneAt(Linz.Lat, Linz.Lon);
+            var account = NewAccount(server);
+            var app = await StartLoggedIn(server, files, account);
+            var shout = await ShoutOutScreen(app);
+            await PickLocation(app, shout, "Linz, Austria");
+            await Do(() => { shout.Radius = shout.Radiuses[2]; shout.NewMessageText = "Party at the lake!"; });
+
+            var dialog = await Purchase(shout);
+            Assert.Equal("Shout-Out!! purchase failed!", dialog.Title);
+            Assert.Equal("Payment does not seem to be enabled/allowed, please try again.", dialog.Message);
+            await Answer(dialog, ok: true);
+
+            Assert.DoesNotContain(server.GetStore().MessageChats, message => message.SenderGuid == account.Id.ToString());
+            Assert.Equal("Party at the lake!", shout.NewMessageText);
+        });
+
+        [Fact]
+        public async Task AShoutOutTheStoreApprovesReachesTheUsersInRangeWithShoutOutsOn()
+        {
+            await OnPhone.Run(static async (server, files) =>
+            {
+                var receivers = new[] { (4.0, true), (4.0, false), (12.0, true) }.Select(r => HomeTests.UserAt(server, Linz, r.Item1, p => p with { ShoutOutEnabled = r.Item2 })).ToList();
+                HomeTests.PhoneAt(Linz.Lat, Linz.Lon);
+                var app = await StartLoggedIn(server, files, NewAccount(server));
+                var shout = await ShoutOutScreen(app);
+                await PickLocation(app, shout, "Linz, Austria");
+                await Do(() => { shout.Radius = shout.Radiuses[0]; shout.NewMessageText = "Party at the lake! " + receivers[0].UserName; });
+                InAppBillingImplementation.GrantPurchaseForTest(Purchases.GetSkuShoutOut(1), ItemType.InAppPurchase);
+
+                var dialog = await Purchase(shout);
+                Assert.Equal("Shout-Out!! sent!", dialog.Message);
+                await Answer(dialog, ok: true);
+
+                Assert.Null(shout.Radius);
+                Assert.Equal("", shout.NewMessageText);
+                Assert.Empty(await CrossInAppBilling.Current.GetPurchasesAsync(ItemType.InAppPurchase));
+                var received = receivers.Select(r => server.GetStore().MessageChats.Count(m => m.RecieverGuid == r.Id.ToString() && m.ShoutGuid != null)).ToArray();
+                Assert.Equal(new[] { 1, 0, 0 }, received);
+            });
+
+            await OnPhone.Run(static async (server, files) =>
+            {
+                var message = server.GetStore().MessageChats.Last(m => m.ShoutGuid != null && m.Content.StartsWith("Party at the lake! "));
+                var receiver = server.GetStore().FindAccount(message.Content.Substring("Party at the lake! ".Length));
+                var app = await StartLoggedIn(server, files, receiver);
+
+                var inbox = await ChatTests.OpenInbox(app);
+                await Until(() => inbox.ChatRooms.Any(room => room.LastMessage?.Message == message.Content), "the shout-out in the inbox");
+            });
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using MivoVan.Helpers.Messaging;
 using MivoVan.Server;
@@ -50,6 +51,23 @@ namespace MivoVan.Tests
             Assert.Contains("[popup] Summer | Gold is half price. | [OK]", Screen);
             Assert.Contains("[popup] Notice | Maintenance tonight. | [OK]", Screen);
             Assert.DoesNotContain("[browser]", Screen);
+        });
+
+        [Fact]
+        public Task AMessagePushRefreshesTheInboxWhenTheChatConnectionIsGone() => OnPhone.Run(static async (server, files) =>
+        {
+            var account = NewAccount(server);
+            var other = NewAccount(server);
+            var app = await StartLoggedIn(server, files, account);
+            var inbox = await ChatTests.OpenInbox(app);
+            await Until(() => !inbox.IsRefreshing, "the inbox to load");
+            SignalRService.Instance.Disconnect();
+            await Until(() => !server.GetChatHub().IsConnected(account.Id), "the chat connection to stop");
+
+            var message = ChatTests.Message(server, other, account, "Are you coming?");
+            FirebasePushNotificationImplementation.ReceiveNotification(Payload("Message", other.UserName, message.Content));
+
+            await Until(() => inbox.ChatRooms.Any(room => room.LastMessage?.Message == "Are you coming?"), "the message in the inbox");
         });
 
         [Fact]
