@@ -63,7 +63,7 @@ namespace MivoVan.Tests
             .Where(user => user != null).Select(user => user.User.UserId).ToList());
 
         /// <summary>
-        /// Waits until the list shows the users (errors of screens of other areas are closed).
+        /// Waits until the list shows the users (error dialogs on the way are closed).
         /// </summary>
         static Task Shows(BaseUserListViewModel list, IEnumerable<Account> users, string what) =>
             CloseDialogsUntil(() => !list.RefreshCommandBusy && Shown(list).SequenceEqual(users.Select(u => u.Id)), what);
@@ -72,9 +72,9 @@ namespace MivoVan.Tests
             CloseDialogsUntil(() => !list.RefreshCommandBusy && Shown(list).Count == count, what);
 
         /// <summary>
-        /// Error dialogs shown so far, but for the feed's own (another area's screen behind).
+        /// Error dialogs shown so far.
         /// </summary>
-        static string[] Errors() => Screen.Split('\n').Where(line => line.StartsWith("[popup] Error") && !line.Contains("Something went wrong")).ToArray();
+        static string[] Errors() => Screen.Split('\n').Where(line => line.StartsWith("[popup] Error")).ToArray();
 
         [Fact]
         public Task MenuRowsOpenTheirPagesAndCloseTheMenu() => OnPhone.Run(static async (server, files) =>
