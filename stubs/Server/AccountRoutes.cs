@@ -99,6 +99,6 @@ internal static class AccountRoutes
         return Results.Ok();
     }
 
-    private static bool IsEmail(string value)
+    internal static bool IsEmail(string value)
         => MailAddress.TryCreate(value.Trim(), out var m) && m.Address == value.Trim() && m.Host.Contains('.');
 }

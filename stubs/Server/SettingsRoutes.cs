@@ -1,7 +1,5 @@
 // Stand-in of the app's backend server (which cannot be had here), in-memory.
 // The user's settings: read them, receive shout-outs or not, change the password or the e-mail address.
-using System.Net.Mail;
-
 namespace MivoVan.Server;
 
 public sealed record UserSettingsModel(bool ShoutOutEnabled, string? Email, string? OldPassword, string? NewPassword);
@@ -60,7 +58,7 @@ internal static class SettingsRoutes
         var account = store.GetAccount(me)!;
         if (string.IsNullOrWhiteSpace(email)) return Api.Invalid("Email", Api.Required("Email"));
         if (string.Equals(account.Email, email.Trim(), StringComparison.OrdinalIgnoreCase)) return null;
-        if (!MailAddress.TryCreate(email.Trim(), out _)) return Api.Invalid("Email", "The Email field is not a valid e-mail address.");
+        if (!AccountRoutes.IsEmail(email)) return Api.Invalid("Email", "The Email field is not a valid e-mail address.");
         if (account.Password != password) return Api.Invalid("Password", "Incorrect password.");
         return store.ChangeEmail(me, email) ? null : Api.Invalid("Email", $"The e-mail address '{email.Trim()}' is already taken.");
     }

@@ -10,8 +10,7 @@ public sealed partial class Store
         userName = userName.Trim();
         lock (gate)
         {
-            if (accounts.Values.Any(a => a.Id != userId && (string.Equals(a.UserName, userName, StringComparison.OrdinalIgnoreCase)
-                                                           || string.Equals(a.Email, userName, StringComparison.OrdinalIgnoreCase))))
+            if (IsTaken(userName, userId))
                 return $"The user name '{userName}' is already taken.";
             if (accounts.TryGetValue(userId, out var account))
                 accounts[userId] = account with { UserName = userName };

@@ -22,8 +22,7 @@ public sealed partial class Store
         lock (gate)
         {
             if (!accounts.TryGetValue(userId, out var account)) return false;
-            if (accounts.Values.Any(a => a.Id != userId && (string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase)
-                                                          || string.Equals(a.UserName, email, StringComparison.OrdinalIgnoreCase))))
+            if (IsTaken(email, userId))
                 return false;
             accounts[userId] = account with { Email = email };
             return true;

@@ -56,10 +56,8 @@ public sealed partial class Store
         Account account;
         lock (gate)
         {
-            bool Taken(string name) => accounts.Values.Any(a => string.Equals(a.Email, name, StringComparison.OrdinalIgnoreCase)
-                                                             || string.Equals(a.UserName, name, StringComparison.OrdinalIgnoreCase));
-            if (Taken(email)) errors.Add(("Email", $"The e-mail address '{email}' is already taken."));
-            if (Taken(userName)) errors.Add(("Username", $"The user name '{userName}' is already taken."));
+            if (IsTaken(email)) errors.Add(("Email", $"The e-mail address '{email}' is already taken."));
+            if (IsTaken(userName)) errors.Add(("Username", $"The user name '{userName}' is already taken."));
             if (errors.Count > 0) return (null, errors);
             account = new Account(Guid.NewGuid(), email, userName, password, DateTime.UtcNow);
             accounts.Add(account.Id, account);
@@ -157,6 +155,11 @@ public sealed partial class Store
         AccountDeleted?.Invoke(account);
         return true;
     }
+
+    /// <summary>True when an account other than <paramref name="except"/> has the name as its user name or e-mail (call under the gate).</summary>
+    private bool IsTaken(string name, Guid? except = null)
+        => accounts.Values.Any(a => a.Id != except && (string.Equals(a.Email, name, StringComparison.OrdinalIgnoreCase)
+                                                    || string.Equals(a.UserName, name, StringComparison.OrdinalIgnoreCase)));
 
     private static string RandomToken() => Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 }
