@@ -68,14 +68,13 @@ namespace MivoVan.Tests
 
         internal static async Task<ChatRoomsViewModel> OpenInbox(App app)
         {
-            var tabs = OnMain(() => (MainTabbedPage)((NavigationPage)((MasterHomePage)app.MainPage).Detail).CurrentPage);
+            var tabs = Tabs(app);
             var inbox = OnMain(() => tabs.Children.OfType<ChatRoomsPage>().Single());
             await Do(() => tabs.CurrentPage = inbox);
             return (ChatRoomsViewModel)inbox.BindingContext;
         }
 
-        static int InboxBadge(App app) => OnMain(() =>
-            ((MainTabbedPage)((NavigationPage)((MasterHomePage)app.MainPage).Detail).CurrentPage).Children.OfType<ChatRoomsPage>().Single().GetBadgeCount());
+        static int InboxBadge(App app) => OnMain(() => Tabs(app).Children.OfType<ChatRoomsPage>().Single().GetBadgeCount());
 
         static async Task<ChatRoomViewModel> Loaded(App app)
         {
@@ -128,9 +127,6 @@ namespace MivoVan.Tests
         /// </summary>
         static DateTime Clock;
 
-        static string ImageUrl(WebApplication server) => server.BaseUrl() + "images/" + server.GetStore().SaveImage(Png, "image/png").Id;
-
-        static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
 
         static MessageChatRow OnServer(WebApplication server, Account user, string content) =>
             server.GetStore().MessageChats.SingleOrDefault(m => m.HasPart(user.Id) && m.Content == content);
@@ -271,8 +267,8 @@ namespace MivoVan.Tests
             var (first, second, third) = (NewAccount(server), NewAccount(server), NewAccount(server));
             Message(server, first, me, "hello");
             Message(server, second, me, "48.2082 16.3738", type: 2);
-            Message(server, third, me, ImageUrl(server), type: 1);
-            Message(server, third, me, ImageUrl(server), type: 1);
+            Message(server, third, me, StoredImageUrl(server), type: 1);
+            Message(server, third, me, StoredImageUrl(server), type: 1);
             Message(server, first, second, "not for me");
             var app = await StartLoggedIn(server, files, me);
 
@@ -407,7 +403,7 @@ namespace MivoVan.Tests
         {
             var me = NewAccount(server);
             var other = NewAccount(server);
-            var (photo1, photo2) = (ImageUrl(server), ImageUrl(server));
+            var (photo1, photo2) = (StoredImageUrl(server), StoredImageUrl(server));
             Message(server, other, me, photo1, type: 1);
             Message(server, other, me, "copy me");
             Message(server, other, me, "48.2082 16.3738", type: 2);

@@ -24,8 +24,6 @@ namespace MivoVan.Tests
     {
         const int Text = 30, PhotoWithText = 40;
 
-        static MainTabbedPage Tabs(App app) => OnMain(() => (MainTabbedPage)((NavigationPage)((MasterHomePage)app.MainPage).Detail).RootPage);
-
         static FeedPage FeedTab(App app) => OnMain(() => Tabs(app).Children.OfType<FeedPage>().Single());
 
         /// <summary>Selects the Feed tab.</summary>

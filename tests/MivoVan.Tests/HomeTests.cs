@@ -48,8 +48,6 @@ namespace MivoVan.Tests
         static void Gold(WebApplication server, Account account) =>
             server.GetStore().AddSubscription(account.Id, "gold_membership_1_month", "token", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(29));
 
-        internal static MainTabbedPage Tabs(App app) => OnMain(() => (MainTabbedPage)((NavigationPage)((MasterHomePage)app.MainPage).Detail).RootPage);
-
         internal static T Tab<T>(App app) where T : BaseViewModel => OnMain(() => Tabs(app).Children.Select(tab => tab.BindingContext).OfType<T>().Single());
 
         static async Task<T> Select<T>(App app) where T : BaseViewModel

@@ -101,6 +101,21 @@ namespace MivoVan.Tests
 
         public static Task Do(Action action) => Device.InvokeOnMainThreadAsync(action);
 
+        /// <summary>
+        /// The home screen's tabs: the root of the home page's navigation.
+        /// </summary>
+        public static MainTabbedPage Tabs(App app) => OnMain(() => (MainTabbedPage)((NavigationPage)((MasterHomePage)app.MainPage).Detail).RootPage);
+
+        /// <summary>
+        /// A 1x1 PNG image.
+        /// </summary>
+        public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
+
+        /// <summary>
+        /// Stores <see cref="Png"/> on the server, as an upload would; returns the URL it is served under.
+        /// </summary>
+        public static string StoredImageUrl(WebApplication server) => server.BaseUrl() + "images/" + server.GetStore().SaveImage(Png, "image/png").Id;
+
         public static T OnMain<T>(Func<T> read) => Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(read).GetAwaiter().GetResult() : read();
 
         /// <summary>

@@ -21,8 +21,6 @@ namespace MivoVan.Tests
 {
     public class ProfileTests
     {
-        static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
-
         /// <summary>
         /// Opens the user's profile as a tile of the home grid does (the tile's own view model).
         /// </summary>
@@ -85,8 +83,6 @@ namespace MivoVan.Tests
             var token = Uri.EscapeDataString(negotiate.RootElement.GetProperty("ConnectionToken").GetString());
             await http.GetStringAsync($"signalr/connect?transport=longPolling&clientProtocol=1.5&connectionToken={token}");
         }
-
-        static string StoredImageUrl(WebApplication server) => server.BaseUrl() + "images/" + server.GetStore().SaveImage(Png, "image/png").Id;
 
         static Profile WithPhotos(Profile profile, params string[] urls) =>
             profile with { Images = urls.Select(url => new ProfileImage(Guid.NewGuid(), url)).ToList(), ProfileImageUrl = urls[0] };
