@@ -512,9 +512,9 @@ namespace MivoVan.ViewModels
 
             try
             {
-                MessagingCenter.Send<BaseViewModel>(this, "UnreadMessagesReceive");
                 _chatService = await ChatService.GetInstance();
                 await _chatService.PullAll();
+                MessagingCenter.Send<BaseViewModel>(this, "UnreadMessagesReceive");
                 await GetChatRooms(null);
             }
             finally

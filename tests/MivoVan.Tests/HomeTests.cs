@@ -373,13 +373,17 @@ namespace MivoVan.Tests
 
             var inbox = OnMain(() => tabs.Children[3]);
             var feed = OnMain(() => tabs.Children[2]);
+            var other = NewAccount(server);
+            await Until(() => server.GetChatHub().IsConnected(me.Id), "the chat connection");
+            ChatTests.Message(server, other, me, "one");
+            await Until(() => inbox.GetBadgeCount() == 1, "the first message counted with the Inbox never opened");
+            ChatTests.Message(server, other, me, "two");
             await Do(() =>
             {
-                MessagingCenter.Send<BaseViewModel, int>(home, "UnreadMessagesReceive", 3);
                 MessagingCenter.Send(app, "NewFeedItem");
                 MessagingCenter.Send(app, "NewFeedItem");
             });
-            await Until(() => inbox.GetBadgeCount() == 3 && feed.GetBadgeCount() == 2, "the badges");
+            await Until(() => inbox.GetBadgeCount() == 2 && feed.GetBadgeCount() == 2, "the badges");
 
             await Do(() => MessagingCenter.Send(app, "ResetFeedCount"));
             await Until(() => feed.GetBadgeCount() == 0, "the feed badge reset");

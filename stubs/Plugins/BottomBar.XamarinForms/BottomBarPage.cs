@@ -1,5 +1,6 @@
 // Stand-in of the BottomBar.XamarinForms assembly (package BottomBar.XamarinForms, not served here): a TabbedPage whose
-// tabs sit in a bar at the bottom, with a theme and per-tab badge counts. Nothing is drawn here; it holds its values.
+// tabs sit in a bar at the bottom, with a theme and per-tab badge counts. Nothing is drawn here; it holds its values
+// and prints a badge when it changes.
 using Xamarin.Forms;
 
 namespace BottomBar.XamarinForms
@@ -25,7 +26,14 @@ namespace BottomBar.XamarinForms
         public static readonly BindableProperty BadgeCountProperty =
             BindableProperty.CreateAttached("BadgeCount", typeof(int), typeof(BottomBarPageExtensions), 0);
 
-        public static void SetBadgeCount(this BindableObject view, int badgeCount) => view.SetValue(BadgeCountProperty, badgeCount);
+        /// <summary>Sets the badge and prints it, as the phone prints what the user sees.</summary>
+        public static void SetBadgeCount(this BindableObject view, int badgeCount)
+        {
+            if (view.GetBadgeCount() != badgeCount)
+                System.Console.WriteLine("[badge] " + (view as Page)?.Title + " " + badgeCount);
+            view.SetValue(BadgeCountProperty, badgeCount);
+        }
+
         public static int GetBadgeCount(this BindableObject view) => (int)view.GetValue(BadgeCountProperty);
     }
 }
