@@ -114,8 +114,9 @@ namespace MivoVan.Services
 
                 return _instance;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                App.NLogLogger.Error($"{nameof(ChatService)} -> {nameof(GetInstance)} -> e: {ex}");
             }
 
             return null;

@@ -160,6 +160,10 @@ namespace MivoVan.Services
                         await error.CancelAndDiscardItemAsync();
                     }
                 }
+
+                // With the failed operations settled, the pull still runs, so success still means
+                // the local data was refreshed from the server.
+                return await PullLatestAsync(cancellationToken).ConfigureAwait(false);
             }
             catch (Exception)
             {

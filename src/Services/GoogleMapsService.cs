@@ -1,3 +1,5 @@
+using System;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -34,9 +36,9 @@ namespace MivoVan.Services
             GeocodeResponse geocodeResponse; 
             using (var client = new HttpClient())
             {
-                // Inner spaces become '+' for the query string, e.g. " New York " becomes
-                // "New+York". Other reserved characters are not escaped, and a null name throws.
-                var location = locationName.Trim().Replace(' ', '+');
+                // The name is escaped for the query string, inner spaces becoming '+', e.g.
+                // " New York " becomes "New+York". A null name throws.
+                var location = WebUtility.UrlEncode(locationName.Trim());
                 client.BaseAddress = new System.Uri(BaseUrl);
                 var json = await client.GetStringAsync(GeocodeEndPoint + "address=" + location + "&key=" + AppConfig.GoogleMapsApiKey);
                 var openStreetMapResponse = JsonConvert.DeserializeObject<GeocodeDto>(json);
@@ -67,9 +69,9 @@ namespace MivoVan.Services
             using (var client = new HttpClient())
             {
                 client.BaseAddress = new System.Uri(BaseUrl);
-                // The coordinates are formatted with the current culture, so a locale using a
-                // decimal comma produces a different query.
-                var json = await client.GetStringAsync($"{GeocodeEndPoint}latlng={latitude},{longitude}&key={AppConfig.GoogleMapsApiKey}");
+                // The coordinates are formatted with the invariant culture, so a locale using a
+                // decimal comma gives the same query.
+                var json = await client.GetStringAsync(FormattableString.Invariant($"{GeocodeEndPoint}latlng={latitude},{longitude}&key={AppConfig.GoogleMapsApiKey}"));
                 var openStreetMapResponse = JsonConvert.DeserializeObject<GeocodeDto>(json);
 
                 geocodeResponse = new GeocodeResponse()

@@ -33,6 +33,8 @@ namespace MivoVan.Services
         public static async Task<MivoVanMobileServiceClient> CreateAsync(string mobileAppUri, string token)
         {
             App.NLogLogger.Debug("Entering: MivoVanMobileServiceClient => CreateAsync");
+            // The SQLite provider is set before the store is created and initialised.
+            SQLitePCL.Batteries.Init();
             var store = new MobileServiceSQLiteStoreExt("mivovan.db",new AsyncLock());
             store.DefineTable<MessageChat>();
             store.DefineTable<GroupChat>();
@@ -41,8 +43,6 @@ namespace MivoVan.Services
             cli.DelegatingHandler = handler;
             cli.BearerAuthToken = "Bearer " + token;
             await cli.SyncContext.InitializeAsync(store, new MobileServiceSyncHandler()).ConfigureAwait(false);
-
-            SQLitePCL.Batteries.Init();
 
             App.NLogLogger.Debug("Exiting: MivoVanMobileServiceClient => CreateAsync");
             return cli;

@@ -69,11 +69,11 @@ namespace MivoVan.Services
 			{
 				await sendMsgTask;
 			}
-			catch
+			catch (Exception e)
 			{
 				// Flattening unwraps nested AggregateExceptions so each underlying hub error is
-				// logged separately.
-				var ex = sendMsgTask.Exception.Flatten();
+				// logged separately; a cancelled send has no Exception, so the caught one is logged.
+				var ex = sendMsgTask.Exception?.Flatten() ?? new AggregateException(e);
 
 				foreach (var inner in ex.InnerExceptions)
 				{
@@ -128,9 +128,10 @@ namespace MivoVan.Services
             {
                 await startTask;
             }
-            catch
+            catch (Exception ex)
             {
-                var e = startTask.Exception.Flatten();
+                // A cancelled start has no Exception, so the caught one is logged.
+                var e = startTask.Exception?.Flatten() ?? new AggregateException(ex);
 
                 foreach (var innerE in e.InnerExceptions)
                 {

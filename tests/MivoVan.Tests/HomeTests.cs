@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using BottomBar.XamarinForms;
@@ -416,8 +417,17 @@ namespace MivoVan.Tests
             await Until(() => picker.LocationName == "Vienna, Austria" && !picker.IsBusy, "the phone's place");
             Assert.Equal((48.21, 16.37), Pinned(map));
 
-            await Do(() => map.OnTap(new Position(47.8, 13.04)));
-            await Until(() => picker.LocationName == "Salzburg, Austria", "the tapped place");
+            // On a phone whose language writes a decimal comma.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-AT");
+            try
+            {
+                await Do(() => map.OnTap(new Position(47.8, 13.04)));
+                await Until(() => picker.LocationName == "Salzburg, Austria", "the tapped place");
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
             Assert.Equal((47.8, 13.04), Pinned(map));
 
             await Do(() => picker.LocationName = " new york ");

@@ -84,5 +84,19 @@ namespace MivoVan.Droid.Renderers
 
 			base.OnDetachedFromWindow();
 		}
+
+		/// <summary>
+		/// Destroys the ad view with the renderer, so its web view and ad resources are released.
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && _adView != null)
+			{
+				_adView.Destroy();
+				_adView = null;
+			}
+
+			base.Dispose(disposing);
+		}
 	}
 }

@@ -33,8 +33,9 @@ namespace MivoVan.Droid.Renderers
 
 				if (Control != null)
 				{
-					// Vertically centres the text inside the custom bordered background.
-					Control.Gravity = GravityFlags.CenterVertical;
+					// Vertically centres the text inside the custom bordered background and keeps the
+					// horizontal alignment the base renderer set.
+					Control.Gravity = (Control.Gravity & GravityFlags.RelativeHorizontalGravityMask) | GravityFlags.CenterVertical;
 
 					Control.SetBackgroundResource(Resource.Drawable.background_border);
 

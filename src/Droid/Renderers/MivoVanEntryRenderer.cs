@@ -34,7 +34,7 @@ namespace MivoVan.Droid.Renderers
                 // is skipped then.
                 if (Control != null)
                 {
-                    Control.Gravity = Android.Views.GravityFlags.CenterVertical;
+                    Control.Gravity = (Control.Gravity & Android.Views.GravityFlags.RelativeHorizontalGravityMask) | Android.Views.GravityFlags.CenterVertical;
                     Control.SetBackgroundResource(Resource.Drawable.edittext_background_holo_dark_enabled);
                     // Runs after the background is set; SrcAtop with a transparent color tints the
                     // drawable just assigned.

@@ -19,8 +19,8 @@ namespace MivoVan.Droid.Renderers
         }
 
         /// <summary>
-        /// Hooks property changes on the first element only, so scroll bars can be hidden whenever
-        /// the element changes.
+        /// Hooks property changes on each new element, so scroll bars can be hidden whenever the
+        /// element changes.
         /// </summary>
         protected override void OnElementChanged(VisualElementChangedEventArgs e)
         {
@@ -28,13 +28,12 @@ namespace MivoVan.Droid.Renderers
             {
                 base.OnElementChanged(e);
 
-                // Returns on any element swap or on detach, so the unhook below never runs and
-                // only a first attach subscribes.
-                if (e.OldElement != null || Element == null)
-                    return;
-
+                // A swapped or detached element is unhooked first; on detach nothing is hooked.
                 if (e.OldElement != null)
                     e.OldElement.PropertyChanged -= OnElementPropertyChanged;
+
+                if (Element == null)
+                    return;
 
                 e.NewElement.PropertyChanged += OnElementPropertyChanged;
             }

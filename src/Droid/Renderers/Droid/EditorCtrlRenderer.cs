@@ -42,8 +42,9 @@ namespace MivoVan.Droid.Renderers.Droid
                 Control.LayoutParameters = new ViewGroup.LayoutParams(-1, -2);
 
                 Control.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine;
-                // Subscribed on every element change and never removed in this class, so repeated
-                // changes add handlers.
+                // Removed first, so an element change that keeps the same control adds no second
+                // handler.
+                Control.FocusChange -= Control_FocusChange;
                 Control.FocusChange += Control_FocusChange;
             }
             catch (Exception exp)
@@ -62,11 +63,11 @@ namespace MivoVan.Droid.Renderers.Droid
 
         /// <summary>
         /// Pans the window for the keyboard while focused and stops resizing once focus is lost;
-        /// does nothing unless the application context is an Activity.
+        /// the window is that of the activity the renderer was created with.
         /// </summary>
         private void Control_FocusChange(object sender, Android.Views.View.FocusChangeEventArgs e)
         {
-            if (Android.App.Application.Context is Android.App.Activity activity)
+            if (Context is Android.App.Activity activity)
                 activity.Window?.SetSoftInputMode(e.HasFocus ? SoftInput.AdjustPan : SoftInput.AdjustNothing);
         }
     }

@@ -40,7 +40,9 @@ namespace MivoVan.Droid.Renderers.Droid
                 Control.LayoutParameters = new ViewGroup.LayoutParams(-1, -2);
 
                 Control.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine;
-                // Handler is added on each element change but Dispose removes it only once.
+                // Removed first, so an element change adds no second handler and Dispose removes
+                // the only one.
+                Control.FocusChange -= Control_FocusChange;
                 Control.FocusChange += Control_FocusChange;
 
             }
@@ -58,12 +60,11 @@ namespace MivoVan.Droid.Renderers.Droid
         }
 
         /// <summary>
-        /// Only acts when the application context is an Activity; otherwise the soft input mode is
-        /// left as is.
+        /// Acts on the window of the activity the renderer was created with.
         /// </summary>
         private void Control_FocusChange(object sender, Android.Views.View.FocusChangeEventArgs e)
         {
-            if (Android.App.Application.Context is Android.App.Activity activity)
+            if (Context is Android.App.Activity activity)
                 activity.Window?.SetSoftInputMode(e.HasFocus ? SoftInput.AdjustPan : SoftInput.AdjustNothing);
         }
 

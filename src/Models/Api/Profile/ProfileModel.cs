@@ -19,12 +19,13 @@ namespace MivoVan.Models.Api.Profile
         }
 
         /// <summary>
-        /// Appends a "Cancel" entry, with Id and AttributeId both -1, to the list held inside
-        /// Attributes. It is not a copy, so every call adds another entry to that same list.
+        /// Returns a copy of the attribute's sub-attributes (none when Attributes is null or
+        /// nothing matches) with a "Cancel" entry, Id and AttributeId both -1, appended; the list
+        /// held inside Attributes is left as it is.
         /// </summary>
         public List<ProfileSubAttribute> GetSubAttributesWithCancel(Attribute attribute)
         {
-            var list = Attributes?.FirstOrDefault(x => x.Id == (int)attribute)?.SubAttributes;
+            var list = Attributes?.FirstOrDefault(x => x.Id == (int)attribute)?.SubAttributes?.ToList() ?? new List<ProfileSubAttribute>();
             list.Add(new ProfileSubAttribute { AttributeId = -1, Id = -1, Name = "Cancel" });
 
             return list;
