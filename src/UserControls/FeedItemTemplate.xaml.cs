@@ -142,7 +142,7 @@ namespace MivoVan.UserControls
             {
 
                 // The count must change before IsLiked flips, because the direction depends on the
-                // old state. The UI updates before the server call.
+                // old state. The UI updates before the server call and goes back if it fails.
                 if (item.IsLiked)
                     item.LikesCount -= 1;
                 else
@@ -155,6 +155,18 @@ namespace MivoVan.UserControls
                 // The server toggles the like, so the request only sends the feed id and no target
                 // state.
                 var request = await _feedService.LikeUnlikeAsync(item.FeedId);
+                if (!request.IsSuccess)
+                {
+                    item.IsLiked = !item.IsLiked;
+                    item.LikesCount += item.IsLiked ? 1 : -1;
+                    // A recycled cell shows another post by now; this one is redrawn when it returns.
+                    if (BindingContext == item)
+                    {
+                        LblLikeCounter.Text = $"{item.LikesCount} {(item.LikesCount == 1 ? "Like" : "Likes")}";
+                        BtnLike.TextColor = item.IsLiked ? AppResourceManager.Instance.GetColor("Accent") : AppResourceManager.Instance.GetColor("ColorLightText");
+                        ImgLike.Source = item.IsLiked ? "hm_liked.png" : "hm_like.png";
+                    }
+                }
             }
             _likeUnlikeBusy = false;
         }

@@ -141,7 +141,7 @@ namespace MivoVan.UserControls
             if (BindingContext is FeedDto feedDto)
             {
                 // The count and state change before the server call so the cell updates at once;
-                // the server response does not change them back.
+                // a failed call changes them back.
                 if (feedDto.IsLiked)
                     feedDto.LikesCount -= 1;
                 else
@@ -160,6 +160,21 @@ namespace MivoVan.UserControls
                 ImgLike.Source = feedDto.IsLiked ? "hm_liked.png" : "hm_like.png";
 
                 var response = await _feedService.LikeUnlikeAsync(feedDto.FeedId);
+                if (!response.IsSuccess)
+                {
+                    feedDto.IsLiked = !(feedDto.IsLiked);
+                    feedDto.LikesCount += feedDto.IsLiked ? 1 : -1;
+                    // A recycled cell shows another post by now; this one is redrawn when it returns.
+                    if (BindingContext == feedDto)
+                    {
+                        LblLikeCounter.Text =
+                            $"{feedDto.LikesCount} {((feedDto.LikesCount == 1) ? "Like" : "Likes")}";
+                        BtnLike.TextColor = feedDto.IsLiked
+                            ? AppResourceManager.Instance.GetColor("Accent")
+                            : AppResourceManager.Instance.GetColor("ColorLightText");
+                        ImgLike.Source = feedDto.IsLiked ? "hm_liked.png" : "hm_like.png";
+                    }
+                }
             }
 
             // Reset is reached only if LikeUnlikeAsync returns; an exception leaves the flag set.

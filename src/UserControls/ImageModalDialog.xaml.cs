@@ -85,6 +85,7 @@ namespace MivoVan.UserControls
                     // adds 0.2.
                     currentScale += (e.Scale - 1) * startScale;
                     currentScale = Math.Max(MIN_SCALE, currentScale);
+                    currentScale = Math.Min(MAX_SCALE, currentScale);
 
                     var renderedX = ContentView.X + xOffset;
                     var deltaX = renderedX / Width;

@@ -7,7 +7,7 @@ namespace MivoVan.UserControls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MivoVanEntryWithIcon : AbsoluteLayout
     {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MivoVanEntryWithPlaceholder), string.Empty, BindingMode.TwoWay);
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MivoVanEntryWithIcon), string.Empty, BindingMode.TwoWay);
         private string _icon;
 
         public MivoVanEntryWithIcon()

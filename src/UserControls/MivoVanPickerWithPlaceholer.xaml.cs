@@ -45,7 +45,7 @@ namespace MivoVan.UserControls
             propertyChanged: OnTextColorPropertyChanged
         );
 
-        private static Color _defaultTextLabelColor;
+        private Color _defaultTextLabelColor;
         /// <summary>
         /// These are TranslationY offsets: -40 raises the label above the selection and 0 is its
         /// resting spot.
@@ -108,12 +108,11 @@ namespace MivoVan.UserControls
             if (bindable is MivoVanPickerWithPlaceholer picker && newValue is bool isInvalid)
             {
                 var color = picker.LblPlaceholder.TextColor;
-                // The remembered colour is static, so every picker shares it. It only updates
-                // while the label is not red, so clearing IsInvalid restores the colour the label
-                // had before it turned red.
-                _defaultTextLabelColor = color != InvalidTextColor ? color : _defaultTextLabelColor;
+                // Each picker remembers its own colour. It only updates while the label is not red,
+                // so clearing IsInvalid restores the colour the label had before it turned red.
+                picker._defaultTextLabelColor = color != InvalidTextColor ? color : picker._defaultTextLabelColor;
 
-                picker.LblPlaceholder.TextColor = isInvalid ? InvalidTextColor : _defaultTextLabelColor;
+                picker.LblPlaceholder.TextColor = isInvalid ? InvalidTextColor : picker._defaultTextLabelColor;
             }
         }
 

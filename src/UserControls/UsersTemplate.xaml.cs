@@ -79,12 +79,17 @@ namespace MivoVan.UserControls
         }
 
         /// <summary>
-        /// Each non-null command adds a single-tap recognizer. A null value adds none.
+        /// Each non-null command adds a single-tap recognizer, replacing the one of the previous
+        /// command. A null value adds none.
         /// </summary>
         public static void OnTapCommandPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             if (bindable is ZoomImageContainer zoomImage)
             {
+                var oldTap = zoomImage.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(tap => tap.Command == oldValue);
+                if (oldTap != null)
+                    zoomImage.GestureRecognizers.Remove(oldTap);
+
                 if (newValue is System.Windows.Input.ICommand command)
                     zoomImage.GestureRecognizers.Add(new TapGestureRecognizer()
                     {

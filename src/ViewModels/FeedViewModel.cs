@@ -357,9 +357,9 @@ namespace MivoVan.ViewModels
                 _isLoading = false;
                 return;
             }
-            // The list is changed on the main thread; _isLoading is cleared below before that
-            // callback may have run.
-            Device.BeginInvokeOnMainThread(() =>
+            // The list is changed on the main thread; _isLoading is cleared only once that is
+            // done, so the same page is not loaded twice.
+            await Device.InvokeOnMainThreadAsync(() =>
             {
                 ShowFeedItems(feed.FeedItems, feedItemId == null);
             });

@@ -68,33 +68,37 @@ namespace MivoVan.ViewModels
 
             EmailIsInvalid = false;
 
-            await ShowBussyIndicatorAsync(async () =>
+            try
             {
-                var forgotPasswordDto = new ForgotPasswordDto
+                await ShowBussyIndicatorAsync(async () =>
                 {
-                    Email = Email,
+                    var forgotPasswordDto = new ForgotPasswordDto
+                    {
+                        Email = Email,
 
-                };
+                    };
 
-                var logService = new UserLoginService();
-                var resultData = await logService.RefreshPassword(forgotPasswordDto);
+                    var logService = new UserLoginService();
+                    var resultData = await logService.RefreshPassword(forgotPasswordDto);
 
-                if (resultData.IsSuccess)
-                {
-                    await ShowMessageDialog("Password reset", "You should receive an email with instructions to change your password.", "OK");
-                    // On success the page is popped. On failure the user stays on the page and can
-                    // try again.
-                    NavigationPopCommand.Execute(null);
-                }
-                else
-                {
-                    await ShowErrorMessageDialog(resultData.GetMessage());
-                }
-
-                // The flag is reset only at the end of the busy block. If the service call throws,
-                // the flag stays set and later submits are ignored.
+                    if (resultData.IsSuccess)
+                    {
+                        await ShowMessageDialog("Password reset", "You should receive an email with instructions to change your password.", "OK");
+                        // On success the page is popped. On failure the user stays on the page and can
+                        // try again.
+                        NavigationPopCommand.Execute(null);
+                    }
+                    else
+                    {
+                        await ShowErrorMessageDialog(resultData.GetMessage());
+                    }
+                });
+            }
+            finally
+            {
+                // Reset however the request ends, so a failed or thrown request can be retried.
                 _busySending = false;
-            });
+            }
         }
     }
 }

@@ -430,7 +430,7 @@ namespace MivoVan.ViewModels
                     _toaster.SendToast("Uploading and verifying image. It will take a few seconds.");
                     var newImage = new ImageModel();
                     // A disabled loading placeholder is shown right away. It is filled in place
-                    // with the server id and path once the upload succeeds.
+                    // with the server id and path once the upload succeeds, and removed if it fails.
                     newImage.ImagePath = "add_profile_loading.png";
                     newImage.IsEnabled = false;
 
@@ -440,6 +440,7 @@ namespace MivoVan.ViewModels
 
                     if (!uploadResponse.IsSuccess)
                     {
+                        Images.Remove(newImage);
                         await ShowErrorMessageDialog(uploadResponse.GetMessage());
                         return;
                     }
@@ -516,7 +517,7 @@ namespace MivoVan.ViewModels
                     var service = new ProfileService();
 
                     // The profile flag is moved before the request so the UI updates at once. If
-                    // the server refuses, the new image's flag is cleared again.
+                    // the server refuses, the flag goes back to the previous profile image.
                     int currentIndex = _selectedImageIndex;
                     var previousProfileImage = Images.FirstOrDefault(x => x.IsProfile);
 
@@ -531,6 +532,8 @@ namespace MivoVan.ViewModels
                     {
                         await ShowErrorMessageDialog(imageResponse.Message);
                         Images[currentIndex].IsProfile = false;
+                        if (previousProfileImage != null)
+                            previousProfileImage.IsProfile = true;
                     }
 
                     // The message is sent whether or not the change succeeded, so listeners

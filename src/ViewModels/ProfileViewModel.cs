@@ -67,7 +67,7 @@ namespace MivoVan.ViewModels
 
         /// <summary>
         /// One-based position over the photo count; Position 0 with 3 images gives "1/3". This is
-        /// raised only when Position changes, not when Images changes.
+        /// raised when Position or Images changes.
         /// </summary>
         public string Number => $"{Position + 1}/{Images.Count}";
 
@@ -594,6 +594,7 @@ namespace MivoVan.ViewModels
         public ProfileViewModel()
         {
             Images = new ObservableCollectionEx<ImageModel>();
+            Images.CollectionChanged += (sender, e) => OnPropertyChanged(nameof(Number));
         }
 
         public ImageSource IsFavoriteIcon
@@ -732,10 +733,14 @@ namespace MivoVan.ViewModels
                     if (response.IsSuccess)
                     {
                         // Filters are refreshed first so lists drop the blocked user, then this
-                        // page is popped. On failure the user stays on the page with no message.
+                        // page is popped. On failure the user stays on the page and sees the error.
                         MessagingCenter.Send<BaseViewModel>(this, MessengerMessageConstant.FiltersUpdated);
 
                         MessagingCenter.Send<BaseViewModel>(this, MessengerMessageConstant.NavigationPop);
+                    }
+                    else
+                    {
+                        await ShowErrorMessageDialog(response.GetMessage());
                     }
                 });
             }

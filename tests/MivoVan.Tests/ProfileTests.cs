@@ -116,11 +116,20 @@ namespace MivoVan.Tests
             var km = Users.DistanceKm(store.ProfileOf(me.Id), store.ProfileOf(other.Id)).Value;
             Assert.Equal((km / 1.609344).ToString("F2") + " miles away", profile.Distance);
             Assert.Equal(new[] { me.Id }, store.ViewersOf(other.Id));
+            // The first photo as the carousel shows it, with its counter.
+            var counter = OnMain(() =>
+            {
+                var shown = (Grid)TopPage(app).FindByName<global::CarouselView.FormsPlugin.Abstractions.CarouselViewControl>("cvImages").ItemTemplate.CreateContent();
+                shown.BindingContext = profile.Images[0];
+                return shown.Children.OfType<Label>().Single(label => label.Text == "1/2");
+            });
 
-            // Coming back to the profile loads it again, now in metric units.
+            // Coming back to the profile loads it again, now in metric units and with a photo added meanwhile.
             Settings.IsMetricUnits = true;
+            store.UpdateProfile(other.Id, p => p with { Images = [.. p.Images, new ProfileImage(Guid.NewGuid(), StoredImageUrl(server))] });
             await Device.InvokeOnMainThreadAsync(profile.LoadProfileWithIndicatiorAsync);
 
+            Assert.Equal("1/3", OnMain(() => counter.Text));
             Assert.Equal(km.ToString("F2") + " km away", profile.Distance);
             Assert.Equal(("178 cm", "85 kg"), (profile.HeightFormated, profile.WeightFormated));
         });
@@ -179,6 +188,16 @@ namespace MivoVan.Tests
             var favorites = await new ProfileService().GetFavoriteUsers();
             Assert.True(favorites.IsSuccess);
             Assert.Empty(favorites.Users);
+
+            // The server refuses to block a user whose account is deleted meanwhile; the profile says so and stays.
+            var gone = NewAccount(server);
+            profile = await OpenProfile(app, gone.Id);
+            store.DeleteAccount(gone.Id);
+            block = Tap(profile.BlockUserCommand);
+            await Answer(await Dialog("Block"), ok: true);
+            await Answer(await DialogSaying("The user does not exist."), ok: true);
+            await block;
+            Assert.IsType<ProfilePage>(TopPage(app));
         });
 
         [Fact]
@@ -339,6 +358,16 @@ namespace MivoVan.Tests
             var app = await StartLoggedIn(server, files, me);
             var editor = await OpenProfileEditor(app);
 
+            // The server refuses an empty file; no photo is left behind.
+            var empty = Path.Combine(gallery, "empty.png");
+            File.WriteAllBytes(empty, Array.Empty<byte>());
+            File.SetLastWriteTimeUtc(empty, DateTime.UtcNow.AddMinutes(1));
+            var add = Tap(editor.ImageAddCommand);
+            await Answer(await DialogSaying("No image was sent."), ok: true);
+            await add;
+            Assert.Empty(editor.Images);
+            File.Delete(empty);
+
             await Tap(editor.ImageAddCommand);
 
             Assert.Contains("[toast] Uploading and verifying image", Screen);
@@ -375,6 +404,20 @@ namespace MivoVan.Tests
 
             Assert.Equal(new[] { secondImage }, editor.Images);
             Assert.Equal(new[] { secondImage.UserImageId }, store.ProfileOf(me.Id).Images.Select(i => i.UserImageId));
+
+            // A photo deleted on another phone meanwhile cannot become the profile photo; the profile photo stays.
+            var third = Path.Combine(gallery, "third.png");
+            File.WriteAllBytes(third, Png);
+            File.SetLastWriteTimeUtc(third, DateTime.UtcNow.AddMinutes(2));
+            await Tap(editor.ImageAddCommand);
+            var thirdImage = editor.Images.Last();
+            await new ProfileService().DeleteImage(thirdImage.UserImageId);
+            menu = Tap(editor.ImageMenuCommand, thirdImage);
+            await Choose("Make profile photo");
+            await Answer(await DialogSaying("The image is not one of your photos."), ok: true);
+            await menu;
+            Assert.True(secondImage.IsProfile);
+            Assert.False(thirdImage.IsProfile);
         });
 
         [Fact]
