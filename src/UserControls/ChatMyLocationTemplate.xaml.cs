@@ -5,6 +5,7 @@ using MivoVan.Models;
 using MivoVan.Services;
 using MivoVan.Models.Api.Profile;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace MivoVan.UserControls
 {
@@ -30,8 +31,9 @@ namespace MivoVan.UserControls
 
             // Latitude and longitude each appear twice: once to center the map and once for the
             // red marker, which is "%7C" (an encoded "|") followed by the point. The URL is
-            // rebuilt on every rebind, because cells are reused for other messages.
-            string url = string.Format("https://maps.googleapis.com/maps/api/staticmap?center={0},{1}&zoom=14&size=450x300&maptype=roadmap&format=PNG&markers=color:red%7C{2},{3}&key={4}", item.Location.Latitude, item.Location.Longitude, item.Location.Latitude, item.Location.Longitude, AppConfig.GoogleMapsApiKey);
+            // rebuilt on every rebind, because cells are reused for other messages. The invariant
+            // culture keeps the decimal point, whatever the device's locale.
+            string url = string.Format(CultureInfo.InvariantCulture, "https://maps.googleapis.com/maps/api/staticmap?center={0},{1}&zoom=14&size=450x300&maptype=roadmap&format=PNG&markers=color:red%7C{2},{3}&key={4}", item.Location.Latitude, item.Location.Longitude, item.Location.Latitude, item.Location.Longitude, AppConfig.GoogleMapsApiKey);
 
             locImgChat.Source = url;
 
@@ -65,7 +67,7 @@ namespace MivoVan.UserControls
                     if (item != null)
                     {
                         var clip = DependencyService.Get<IClipboardService>();
-                        clip.CopyToClipboard(string.Format("{0},{1}", item.Location.Latitude, item.Location.Longitude));
+                        clip.CopyToClipboard(string.Format(CultureInfo.InvariantCulture, "{0},{1}", item.Location.Latitude, item.Location.Longitude));
                     }
                     break;
             }
@@ -82,7 +84,7 @@ namespace MivoVan.UserControls
             try
             {
                 var item = this.BindingContext as ChatMessage;
-                string _mapAddress = string.Format("{0},{1}", item.Location.Latitude, item.Location.Longitude);
+                string _mapAddress = string.Format(CultureInfo.InvariantCulture, "{0},{1}", item.Location.Latitude, item.Location.Longitude);
                 string _uri = string.Empty;
 
                 // On platforms other than iOS and Android, _uri stays empty, and new Uri throws on

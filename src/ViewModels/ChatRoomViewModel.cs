@@ -51,9 +51,10 @@ namespace MivoVan.ViewModels
             _logedInUserGuid = credentialsService.UserGuid;
             _mediaService = new DeviceMediaService();
 
+            // The hub posts off the main thread; the list is changed on the main thread only.
             MessagingCenter.Subscribe<SignalRService, MessageChat>(this, "UserMessageRecived", (sender, args) =>
             {
-                OnUserMessageRecived(args);
+                Device.BeginInvokeOnMainThread(() => OnUserMessageRecived(args));
             });
         }
 
@@ -239,8 +240,9 @@ namespace MivoVan.ViewModels
         }
 
         /// <summary>
-        /// The lifecycle guards stay set until the ReceiveLocation handler in OnAppearing clears
-        /// them after sending.
+        /// The lifecycle guards stay set while the picker covers the page. They are cleared when
+        /// the page appears again, also when the user backs out without picking, and by the
+        /// ReceiveLocation handler after sending.
         /// </summary>
         public async Task ExecMenuShareLocation()
         {
@@ -484,9 +486,12 @@ namespace MivoVan.ViewModels
 
             // Skipped while the camera, gallery or location picker is open. Returning from those
             // screens raises the page lifecycle, and a reload or unsubscribe at that point would
-            // disturb the chat.
+            // disturb the chat. The page is on screen again, so what covered it has closed and
+            // the guards are cleared.
             if (_isOnAppearingDisabled || _isOnAppearingBusy)
             {
+                _isOnAppearingDisabled = false;
+                _isOnDissapearingDisabled = false;
                 return;
             }
 
@@ -527,6 +532,7 @@ namespace MivoVan.ViewModels
             // that they are attached again next time.
             if (_subscribedToMessages)
             {
+                _isOnAppearingBusy = false;
                 return;
             }
 
@@ -543,7 +549,7 @@ namespace MivoVan.ViewModels
                 App.LastLocation = location;
                 await SendLocation(location);
 
-                // The location picker flow clears the lifecycle guards here, after the chosen
+                // The location picker flow also clears the lifecycle guards here, after the chosen
                 // location is sent, because ExecMenuShareLocation returns as soon as the picker
                 // opens.
                 _isOnAppearingDisabled = false;
@@ -552,16 +558,15 @@ namespace MivoVan.ViewModels
 
             MessagingCenter.Subscribe<FcmService, NotificationMessageArgs>(this, "NotificationMessage", (sender, args) =>
             {
-                OnNotificationReceive(args);
+                Device.BeginInvokeOnMainThread(() => OnNotificationReceive(args));
             });
 
             MessagingCenter.Subscribe<SignalRService, NotificationMessageArgs>(this, "NotificationMessage", (sender, args) =>
             {
-                OnNotificationReceive(args);
+                Device.BeginInvokeOnMainThread(() => OnNotificationReceive(args));
             });
 
             _subscribedToMessages = true;
-            // Note that the early returns above leave _isOnAppearingBusy set.
             _onAppearingShowLast = false;
             _isOnAppearingBusy = false;
         }
@@ -986,10 +991,11 @@ namespace MivoVan.ViewModels
         }
 
         private bool _notificationReceiveBusy = false;
+        private bool _notificationReceiveAgain = false;
 
         /// <summary>
-        /// Only one notification is processed at a time. Notifications that arrive while one is
-        /// busy are dropped, because the merge already picks up everything unread.
+        /// Only one notification is processed at a time. A notification that arrives while one is
+        /// busy may bring a message the running pull misses, so the merge then runs once more.
         /// </summary>
         private async void OnNotificationReceive(NotificationMessageArgs args)
         {
@@ -997,6 +1003,7 @@ namespace MivoVan.ViewModels
 
             if (_notificationReceiveBusy)
             {
+                _notificationReceiveAgain = true;
                 return;
             }
 
@@ -1021,6 +1028,12 @@ namespace MivoVan.ViewModels
             finally
             {
                 _notificationReceiveBusy = false;
+            }
+
+            if (_notificationReceiveAgain)
+            {
+                _notificationReceiveAgain = false;
+                OnNotificationReceive(args);
             }
         }
 

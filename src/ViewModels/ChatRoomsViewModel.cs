@@ -42,6 +42,7 @@ namespace MivoVan.ViewModels
         /// </summary>
         private bool _isInitial = true;
         private bool _notificationReceiveBusy = false;
+        private bool _notificationReceiveAgain = false;
         private bool _initialFilterChatRooms = true;
         private string selectedRoomGuid = string.Empty;
         /// <summary>
@@ -58,16 +59,17 @@ namespace MivoVan.ViewModels
 
             Title = PageTitle;
 
-            // Both push sources post the same message name, so both feed one handler; its busy
-            // flag drops a notification arriving while another is being processed.
+            // Both push sources post the same message name, off the main thread, so both feed one
+            // handler on the main thread; a notification arriving while another is being
+            // processed makes the handler run once more.
             MessagingCenter.Subscribe<FcmService, NotificationMessageArgs>(this, "NotificationMessage", (sender, args) =>
             {
-                OnNotificationReceive(args);
+                Device.BeginInvokeOnMainThread(() => OnNotificationReceive(args));
             });
 
             MessagingCenter.Subscribe<SignalRService, NotificationMessageArgs>(this, "NotificationMessage", (sender, args) =>
             {
-                OnNotificationReceive(args);
+                Device.BeginInvokeOnMainThread(() => OnNotificationReceive(args));
             });
 
             MessagingCenter.Subscribe<BaseViewModel>(this, "ReloadChats", OnReloadChatsReceive);
@@ -118,13 +120,13 @@ namespace MivoVan.ViewModels
         {
             int currentId = Interlocked.Increment(ref _lastDebounceId);
 
-            // The continuation runs off the UI thread, so GetChatRooms may touch ChatRooms from a
-            // background thread here.
-            Task.Delay(300).ContinueWith(async task =>
+            // The continuation runs off the UI thread, so the query is posted to the main thread,
+            // where ChatRooms and Title may be changed.
+            Task.Delay(300).ContinueWith(task =>
             {
                 if (currentId == _lastDebounceId)
                 {
-                    await GetChatRooms(search);
+                    Device.BeginInvokeOnMainThread(async () => await GetChatRooms(search));
                 }
 
                 task.Dispose();
@@ -487,9 +489,15 @@ namespace MivoVan.ViewModels
 
             SetSerchTermToEmpty();
             IsRefreshing = true;
-            await LoadChatRooms();
+            try
+            {
+                await LoadChatRooms();
+            }
+            finally
+            {
+                IsRefreshing = false;
+            }
 
-            IsRefreshing = false;
             MethodExitingLog(nameof(ChatRoomsViewModel), nameof(Initialize));
         }
 
@@ -505,6 +513,7 @@ namespace MivoVan.ViewModels
 
             if (_notificationReceiveBusy)
             {
+                _notificationReceiveAgain = true;
                 return;
             }
 
@@ -517,16 +526,27 @@ namespace MivoVan.ViewModels
                 MessagingCenter.Send<BaseViewModel>(this, "UnreadMessagesReceive");
                 await GetChatRooms(null);
             }
+            catch (Exception ex)
+            {
+                App.NLogLogger.Info("{0} => {1} => Exception: {2}", nameof(ChatRoomsViewModel), nameof(OnNotificationReceive), ex.Message);
+            }
             finally
             {
                 _notificationReceiveBusy = false;
+            }
+
+            // A message that came in meanwhile may have been missed by the pull above.
+            if (_notificationReceiveAgain)
+            {
+                _notificationReceiveAgain = false;
+                OnNotificationReceive(args);
             }
         }
 
         /// <summary>
         /// Reset to first-run state so the next appearance initializes for the new user. On logout
-        /// the list is cleared; on login rooms are synced and reloaded with _logedInUserGuid still
-        /// holding the previous value.
+        /// the list is cleared; on login the new user's id is read, then rooms are synced and
+        /// reloaded.
         /// </summary>
         private async void OnAuthStateChangedMessageReceived(App obj)
         {
@@ -546,6 +566,9 @@ namespace MivoVan.ViewModels
                         _chatService = await ChatService.GetInstance();
                     }
 
+                    var credService = DependencyService.Get<ICredentialsService>(DependencyFetchTarget.GlobalInstance) as ICredentialsService;
+                    _logedInUserGuid = credService.UserGuid;
+
                     await _chatService.SyncAsync(false);
                     await GetChatRooms(null);
                 }
@@ -556,6 +579,10 @@ namespace MivoVan.ViewModels
             }
             else
             {
+                // The chat service of the previous user is disposed on logout; the next login
+                // gets the new one.
+                _chatService = null;
+
                 if (ChatRooms != null && ChatRooms.Count > 0)
                 {
                     ChatRooms.Clear();

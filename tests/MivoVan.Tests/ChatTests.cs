@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -279,11 +280,15 @@ namespace MivoVan.Tests
             Assert.Equal(new[] { 2, 1, 1 }, inbox.ChatRooms.Select(r => r.UnreadMessagesCount));
             await Until(() => InboxBadge(app) == 4, "the tab badge");
 
+            // The list the page shows changes on the main thread only.
+            var offMain = false;
+            await Do(() => inbox.ChatRooms.CollectionChanged += (sender, e) => offMain |= Device.IsInvokeRequired);
             await Do(() => inbox.Search = second.UserName.Substring(2).ToUpperInvariant());
             await Until(() => inbox.ChatRooms.Count == 1, "the search result");
             Assert.Equal(second.UserName, inbox.ChatRooms.Single().ChatRoomName);
             await Do(() => inbox.Search = "");
             await Until(() => inbox.ChatRooms.Count == 3, "all rooms again");
+            Assert.False(offMain, "the rooms changed off the main thread");
         });
 
         [Fact]
@@ -380,6 +385,8 @@ namespace MivoVan.Tests
             var me = NewAccount(server);
             var other = NewAccount(server);
             var app = await StartLoggedIn(server, files, me);
+            var inbox = await OpenInbox(app);
+            await Until(() => !inbox.IsRefreshing, "the inbox to load");
             var room = await OpenChatFromProfile(app, other.Id);
 
             await Tap(room.MenuShareLocationCommand);
@@ -396,6 +403,14 @@ namespace MivoVan.Tests
             Assert.Equal((ChatMessageType.Location, 48.2082, 16.3738), (bubble.Type, bubble.Location.Latitude, bubble.Location.Longitude));
             await Until(() => OnServer(server, me, "48.2082 16.3738") != null, "the location message on the server");
             Assert.Equal(2, OnServer(server, me, "48.2082 16.3738").Type);
+
+            // Backing out of the picker without picking; leaving the room then refreshes the inbox.
+            await Tap(room.MenuShareLocationCommand);
+            await Until(() => TopPage(app) is LocationPickPage, "the location picker");
+            await Back(app);
+            await Until(() => TopPage(app) is ChatRoomPage, "the chat room again");
+            await Back(app);
+            await Until(() => inbox.ChatRooms.Any(r => r.ChatRoomName == other.UserName && r.LastMessage.Message == "Location"), "the room in the inbox");
         });
 
         [Fact]
@@ -408,6 +423,7 @@ namespace MivoVan.Tests
             Message(server, other, me, "copy me");
             Message(server, other, me, "48.2082 16.3738", type: 2);
             Message(server, other, me, photo2, type: 1);
+            Message(server, me, other, "48.21 16.37", type: 2);
             var app = await StartLoggedIn(server, files, me);
             var room = await OpenChatFromProfile(app, other.Id);
             ChatMessage Bubble(string text) => room.ChatMessages.Single(m => m.Message == text);
@@ -419,6 +435,30 @@ namespace MivoVan.Tests
 
             await TapBubble(app, Bubble("48.2082 16.3738"));
             await Until(() => Screen.Contains("[browser] geo:0,0?q=48.2082,16.3738"), "the maps app");
+
+            // My own location bubble on a phone whose locale writes decimal commas.
+            var (culture, defaultCulture) = OnMain(() => (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture));
+            try
+            {
+                await Do(() => CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-AT"));
+                await TapBubble(app, Bubble("48.21 16.37"));
+                await Until(() => Screen.Contains("[browser] geo:0,0?q=48.21,16.37"), "my location in the maps app");
+                await TapBubble(app, Bubble("48.21 16.37"), taps: 2);
+                await Choose("Copy location");
+                await Until(() => clipboard.Text == "48.21,16.37", "my location on the clipboard");
+                var map = OnMain(() =>
+                {
+                    var cell = (ViewCell)((DataTemplateSelector)((ChatRoomPage)TopPage(app)).Resources["messageTemplateSelector"]).SelectTemplate(Bubble("48.21 16.37"), null).CreateContent();
+                    cell.BindingContext = Bubble("48.21 16.37");
+                    return ((UriImageSource)cell.FindByName<FFImageLoading.Forms.CachedImage>("locImgChat").Source).Uri.OriginalString;
+                });
+                Assert.Contains("center=48.21,16.37&", map);
+                Assert.Contains("markers=color:red%7C48.21,16.37&", map);
+            }
+            finally
+            {
+                await Do(() => { CultureInfo.CurrentCulture = culture; CultureInfo.DefaultThreadCurrentCulture = defaultCulture; });
+            }
 
             await TapBubble(app, Bubble(photo1), "imgChat");
             await Until(() => PopupNavigation.PopupStack.LastOrDefault() is ImageGalleryModalDialog, "the photo gallery");
@@ -476,6 +516,8 @@ namespace MivoVan.Tests
             await Tap(login.LoginCommand);
             await Until(() => app.MainPage is MasterHomePage, "the home page");
             Assert.True(File.Exists(store));
+            // The inbox that showed the first user's rooms now lists the second user's.
+            await Until(() => inbox.Title == "Inbox(1)" && inbox.ChatRooms.Any(r => r.LastMessage.Message == "for the second user"), "the second user's room in the first inbox");
             inbox = await OpenInbox(app);
             await Until(() => inbox.ChatRooms.Any(), "the second user's room");
             Assert.Equal("for the second user", inbox.ChatRooms.Single().LastMessage.Message);
