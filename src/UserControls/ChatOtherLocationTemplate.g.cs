@@ -1,6 +1,7 @@
 #pragma warning disable 1591
 
 using System;
+using System.Globalization;
 using MivoVan.Models;
 using MivoVan.Models.Api.Profile;
 using MivoVan.Services;
@@ -23,7 +24,7 @@ namespace MivoVan.UserControls {
             if (chat == null)
                 return;
 
-            var url = string.Format("https://maps.googleapis.com/maps/api/staticmap?center={0},{1}&zoom=14&size=450x300&maptype=roadmap&format=PNG&markers=color:red%7C{2},{3}&key={4}",
+            var url = string.Format(CultureInfo.InvariantCulture, "https://maps.googleapis.com/maps/api/staticmap?center={0},{1}&zoom=14&size=450x300&maptype=roadmap&format=PNG&markers=color:red%7C{2},{3}&key={4}",
                 chat.Location.Latitude, chat.Location.Longitude, chat.Location.Latitude, chat.Location.Longitude, AppConfig.GoogleMapsApiKey);
 
             locImgChat.Source = url;
@@ -97,7 +98,7 @@ namespace MivoVan.UserControls {
                     ChatMessage chat;
                     if ((chat = this.BindingContext as ChatMessage) != null) { 
                         IClipboardService copyToClipboardService = DependencyService.Get<IClipboardService>();
-                        copyToClipboardService.CopyToClipboard(string.Format("{0},{1}", chat.Location.Latitude, chat.Location.Longitude));
+                        copyToClipboardService.CopyToClipboard(string.Format(CultureInfo.InvariantCulture, "{0},{1}", chat.Location.Latitude, chat.Location.Longitude));
                     }
                     break;
             }
@@ -112,7 +113,7 @@ namespace MivoVan.UserControls {
             try
             {
                 var chat = BindingContext as ChatMessage;
-                var location = string.Format("{0},{1}", chat.Location.Latitude, chat.Location.Longitude);
+                var location = string.Format(CultureInfo.InvariantCulture, "{0},{1}", chat.Location.Latitude, chat.Location.Longitude);
 
                 string url = string.Empty;
                 if (Device.RuntimePlatform == Device.iOS)

@@ -433,14 +433,13 @@ namespace MivoVan.Tests
             var clipboard = (Android.Content.ClipboardManager)Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.GetSystemService(Android.Content.Context.ClipboardService);
             await Until(() => clipboard.Text == "copy me", "the text on the clipboard");
 
-            await TapBubble(app, Bubble("48.2082 16.3738"));
-            await Until(() => Screen.Contains("[browser] geo:0,0?q=48.2082,16.3738"), "the maps app");
-
-            // My own location bubble on a phone whose locale writes decimal commas.
+            // The location bubbles, the other's and mine, on a phone whose locale writes decimal commas.
             var (culture, defaultCulture) = OnMain(() => (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture));
             try
             {
                 await Do(() => CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-AT"));
+                await TapBubble(app, Bubble("48.2082 16.3738"));
+                await Until(() => Screen.Contains("[browser] geo:0,0?q=48.2082,16.3738"), "the maps app");
                 await TapBubble(app, Bubble("48.21 16.37"));
                 await Until(() => Screen.Contains("[browser] geo:0,0?q=48.21,16.37"), "my location in the maps app");
                 await TapBubble(app, Bubble("48.21 16.37"), taps: 2);
