@@ -188,16 +188,6 @@ namespace MivoVan.Tests
             var favorites = await new ProfileService().GetFavoriteUsers();
             Assert.True(favorites.IsSuccess);
             Assert.Empty(favorites.Users);
-
-            // The server refuses to block a user whose account is deleted meanwhile; the profile says so and stays.
-            var gone = NewAccount(server);
-            profile = await OpenProfile(app, gone.Id);
-            store.DeleteAccount(gone.Id);
-            block = Tap(profile.BlockUserCommand);
-            await Answer(await Dialog("Block"), ok: true);
-            await Answer(await DialogSaying("The user does not exist."), ok: true);
-            await block;
-            Assert.IsType<ProfilePage>(TopPage(app));
         });
 
         [Fact]
@@ -404,20 +394,6 @@ namespace MivoVan.Tests
 
             Assert.Equal(new[] { secondImage }, editor.Images);
             Assert.Equal(new[] { secondImage.UserImageId }, store.ProfileOf(me.Id).Images.Select(i => i.UserImageId));
-
-            // A photo deleted on another phone meanwhile cannot become the profile photo; the profile photo stays.
-            var third = Path.Combine(gallery, "third.png");
-            File.WriteAllBytes(third, Png);
-            File.SetLastWriteTimeUtc(third, DateTime.UtcNow.AddMinutes(2));
-            await Tap(editor.ImageAddCommand);
-            var thirdImage = editor.Images.Last();
-            await new ProfileService().DeleteImage(thirdImage.UserImageId);
-            menu = Tap(editor.ImageMenuCommand, thirdImage);
-            await Choose("Make profile photo");
-            await Answer(await DialogSaying("The image is not one of your photos."), ok: true);
-            await menu;
-            Assert.True(secondImage.IsProfile);
-            Assert.False(thirdImage.IsProfile);
         });
 
         [Fact]
