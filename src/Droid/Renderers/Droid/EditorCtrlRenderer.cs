@@ -38,8 +38,7 @@ namespace MivoVan.Droid.Renderers.Droid
                 Control.SetBackgroundColor(Color.Transparent);
 
                 Control.SetCursorVisible(true);
-                // -1 and -2 are MATCH_PARENT width and WRAP_CONTENT height.
-                Control.LayoutParameters = new ViewGroup.LayoutParams(-1, -2);
+                Control.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
                 Control.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine;
                 // Removed first, so an element change that keeps the same control adds no second

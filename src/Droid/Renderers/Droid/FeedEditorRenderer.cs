@@ -37,7 +37,7 @@ namespace MivoVan.Droid.Renderers.Droid
                 Control.SetBackgroundColor(Color.Transparent);
 
                 Control.SetCursorVisible(true);
-                Control.LayoutParameters = new ViewGroup.LayoutParams(-1, -2);
+                Control.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
                 Control.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine;
                 // Removed first, so an element change adds no second handler and Dispose removes
