@@ -12,10 +12,10 @@ namespace MivoVan.Droid.Services
     {
         public void CopyToClipboard(string text)
         {
-            var _clipboardManager = (ClipboardManager)CrossCurrentActivity.Current.Activity.GetSystemService(Context.ClipboardService);
+            var clipboardManager = (ClipboardManager)CrossCurrentActivity.Current.Activity.GetSystemService(Context.ClipboardService);
 
             // Replaces whatever the clipboard held before.
-            _clipboardManager.Text = text;
+            clipboardManager.Text = text;
             
         }
 
