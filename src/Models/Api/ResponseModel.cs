@@ -54,7 +54,7 @@ namespace MivoVan.Models.Api
                 foreach (string message in item.Value)
                     response.AppendLine(message);
             }
-            return response.ToString(); ;
+            return response.ToString();
         }
 
         /// <summary>

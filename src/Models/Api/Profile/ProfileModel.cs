@@ -14,8 +14,7 @@ namespace MivoVan.Models.Api.Profile
         /// </summary>
         public List<ProfileSubAttribute> GetSubAttributes(Attribute attribute)
         {
-            var var = Attributes?.FirstOrDefault(x => x.Id == (int)attribute)?.SubAttributes;
-            return var;
+            return Attributes?.FirstOrDefault(x => x.Id == (int)attribute)?.SubAttributes;
         }
 
         /// <summary>
@@ -77,10 +76,9 @@ namespace MivoVan.Models.Api.Profile
         /// Matches on AttributeId and returns the first hit, or null when there is no match or the
         /// list is null.
         /// </summary>
-        public ProfileSubAttribute GetSubAttributeValue(Attribute subAttribute)
+        public ProfileSubAttribute GetSubAttributeValue(Attribute attribute)
         {
-            var var = SubAttributes?.FirstOrDefault(s => s.AttributeId == (int)subAttribute);
-            return var;
+            return SubAttributes?.FirstOrDefault(s => s.AttributeId == (int)attribute);
         }
     }
 
