@@ -14,10 +14,10 @@ namespace MivoVan.Helpers
         /// </summary>
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            if (item is FeedDto f)
+            if (item is FeedDto feedItem)
             {
-                if (f.FeedItemType == FeedItemType.ProfilePhoto ||
-                    f.FeedItemType == FeedItemType.PhotoWithText)
+                if (feedItem.FeedItemType == FeedItemType.ProfilePhoto ||
+                    feedItem.FeedItemType == FeedItemType.PhotoWithText)
                 {
                     return PictureTemplate;
                 }

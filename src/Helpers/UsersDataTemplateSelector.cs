@@ -12,10 +12,10 @@ namespace MivoVan.Helpers
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
             // Items not implementing ITemplate, and types not listed, get null.
-            var i = item as ITemplate;
-            if (i == null) return null;
+            var templateItem = item as ITemplate;
+            if (templateItem == null) return null;
 
-            switch (i.Type)
+            switch (templateItem.Type)
             {
                 case TempletEnum.Users:
                     return UsersTemplate;
