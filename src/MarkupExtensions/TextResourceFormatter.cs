@@ -25,8 +25,8 @@ namespace MivoVan.MarkupExtensions
                 // The keys are pipe-separated. Each one is resolved, then filled into StringFormat
                 // in order. For example, "A|B" with "{0} - {1}" becomes "textA - textB". A
                 // placeholder index past the key count makes string.Format throw.
-                string[] resourceKeys = ResourceKeys.Split('|').Select(x => AppResources.GetString(x)).ToArray();
-                var formattedString = string.Format(StringFormat, resourceKeys);
+                string[] resourceTexts = ResourceKeys.Split('|').Select(x => AppResources.GetString(x)).ToArray();
+                var formattedString = string.Format(StringFormat, resourceTexts);
                 if (ConvertUppercase)
                     formattedString = formattedString.ToUpper();
                 return formattedString;
