@@ -20,14 +20,12 @@ namespace MivoVan.Services
      
         public async Task<GeocodeResponse> GetGeocodeAsync(string locationName)
         {
-            var response = await SafeRunner.SafeApiRun(() => { return this.GetGeocodeInternalAsync(locationName); }, nameof(GetGeocodeInternalAsync)); 
-            return response; 
+            return await SafeRunner.SafeApiRun(() => { return this.GetGeocodeInternalAsync(locationName); }, nameof(GetGeocodeInternalAsync)); 
         }
 
         public async Task<GeocodeResponse> GetReverseGeocodeAsync(double latitude, double longitude)
         {
-            var respone = await SafeRunner.SafeApiRun(() => { return this.GetRevierseGeocodeInternalAsync(latitude, longitude); }, nameof(GetRevierseGeocodeInternalAsync));
-            return respone; 
+            return await SafeRunner.SafeApiRun(() => { return this.GetRevierseGeocodeInternalAsync(latitude, longitude); }, nameof(GetRevierseGeocodeInternalAsync));
         }
 
 
@@ -41,24 +39,24 @@ namespace MivoVan.Services
                 var location = WebUtility.UrlEncode(locationName.Trim());
                 client.BaseAddress = new System.Uri(BaseUrl);
                 var json = await client.GetStringAsync(GeocodeEndPoint + "address=" + location + "&key=" + AppConfig.GoogleMapsApiKey);
-                var openStreetMapResponse = JsonConvert.DeserializeObject<GeocodeDto>(json);
+                var geocodeDto = JsonConvert.DeserializeObject<GeocodeDto>(json);
 
                 geocodeResponse = new GeocodeResponse()
                 {
-                    GeocodeDto = openStreetMapResponse
+                    GeocodeDto = geocodeDto
                 };
 
                 // Only the status "OK" counts as success; any other status, including an empty
                 // result, is returned as the error description with the parsed body still
                 // attached.
-                if (openStreetMapResponse.status.Equals("OK"))
+                if (geocodeDto.status.Equals("OK"))
                 {
                     geocodeResponse.IsSuccess = true;
                 }
                 else
                 {
                     geocodeResponse.IsSuccess = false;
-                    geocodeResponse.ErrorDescription = openStreetMapResponse.status;
+                    geocodeResponse.ErrorDescription = geocodeDto.status;
                 }
             }
             return geocodeResponse;
@@ -72,21 +70,21 @@ namespace MivoVan.Services
                 // The coordinates are formatted with the invariant culture, so a locale using a
                 // decimal comma gives the same query.
                 var json = await client.GetStringAsync(FormattableString.Invariant($"{GeocodeEndPoint}latlng={latitude},{longitude}&key={AppConfig.GoogleMapsApiKey}"));
-                var openStreetMapResponse = JsonConvert.DeserializeObject<GeocodeDto>(json);
+                var geocodeDto = JsonConvert.DeserializeObject<GeocodeDto>(json);
 
                 geocodeResponse = new GeocodeResponse()
                 {
-                    GeocodeDto = openStreetMapResponse
+                    GeocodeDto = geocodeDto
                 };
 
-                if (openStreetMapResponse.status.Equals("OK"))
+                if (geocodeDto.status.Equals("OK"))
                 {
                     geocodeResponse.IsSuccess = true;
                 }
                 else
                 {
                     geocodeResponse.IsSuccess = false;
-                    geocodeResponse.ErrorDescription = openStreetMapResponse.status;
+                    geocodeResponse.ErrorDescription = geocodeDto.status;
                 }
             }
             return geocodeResponse;
