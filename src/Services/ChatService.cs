@@ -208,16 +208,12 @@ namespace MivoVan.Services
 
         public async Task<ChatImageResponse> UploadImage(MediaFile mediaFile, string groupId)
         {
-            var response = await _proxy.ChatUploadPhotoAsync(CredentialsService.AccessToken, mediaFile, groupId);
-
-            return response;
+            return await _proxy.ChatUploadPhotoAsync(CredentialsService.AccessToken, mediaFile, groupId);
         }
 
         public async Task<BaseResponse> ShoutOut(MediaFile photo, Models.ShoutModel model)
         {
-            var response = await _proxy.ShoutOutAsync(CredentialsService.AccessToken, photo, model);
-
-            return response;
+            return await _proxy.ShoutOutAsync(CredentialsService.AccessToken, photo, model);
         }
 
         /// <summary>
@@ -239,7 +235,7 @@ namespace MivoVan.Services
                     // Rooms without any message are left out of the list entirely.
                     if (lastChatMessage != null)
                     {
-                        var tempChatRoom = new ChatRoom
+                        var chatRoom = new ChatRoom
                         {
                             ChatRoomGuid = item.Id,
                             ChatRoomImage = item.ApplicationUserId1 != logedInUserGuid
@@ -255,44 +251,42 @@ namespace MivoVan.Services
                         };
 
                         // Placeholder image when the other participant has none.
-                        if (string.IsNullOrEmpty(tempChatRoom.ChatRoomImage))
+                        if (string.IsNullOrEmpty(chatRoom.ChatRoomImage))
                         {
-                            tempChatRoom.ChatRoomImage = "loading.png";
+                            chatRoom.ChatRoomImage = "loading.png";
                         }
 
                         if (lastChatMessage != null)
                         {
-                            tempChatRoom.LastMessage.DateTime = lastChatMessage.SentTime.ToLocalTime();
+                            chatRoom.LastMessage.DateTime = lastChatMessage.SentTime.ToLocalTime();
 
                             // Only text messages show their content. Locations and every other
                             // type appear as a fixed label.
                             if (lastChatMessage.Type == (int)ChatMessageType.Text)
                             {
-                                tempChatRoom.LastMessage.Message = lastChatMessage.Content;
+                                chatRoom.LastMessage.Message = lastChatMessage.Content;
                             }
                             else if (lastChatMessage.Type == (int)ChatMessageType.Location)
                             {
-                                tempChatRoom.LastMessage.Message = "Location";
+                                chatRoom.LastMessage.Message = "Location";
                             }
                             else
                             {
-                                tempChatRoom.LastMessage.Message = "Image";
+                                chatRoom.LastMessage.Message = "Image";
                             }
 
-                            tempChatRoom.LastMessage.Type = (ChatMessageType)lastChatMessage.Type;
+                            chatRoom.LastMessage.Type = (ChatMessageType)lastChatMessage.Type;
                         }
 
-                        tempChatRoom.ApplicationUserId1 = item.ApplicationUserId1;
-                        tempChatRoom.ApplicationUserId2 = item.ApplicationUserId2;
+                        chatRoom.ApplicationUserId1 = item.ApplicationUserId1;
+                        chatRoom.ApplicationUserId2 = item.ApplicationUserId2;
 
-                        chatRooms.Add(tempChatRoom);
+                        chatRooms.Add(chatRoom);
                     }
                 }
 
                 // Newest conversation first, by the last message time converted to local time.
-                chatRooms = chatRooms.OrderByDescending(x => x.LastMessage.DateTime).ToList();
-
-                return chatRooms;
+                return chatRooms.OrderByDescending(x => x.LastMessage.DateTime).ToList();
             }
             finally
             {
@@ -426,9 +420,7 @@ namespace MivoVan.Services
             await _semaphoreSlim.WaitAsync();
             try
             {
-                var roomId = await _roomManager.GetRoomId(logedInUserGuid, receiverGuid);
-
-                return roomId;
+                return await _roomManager.GetRoomId(logedInUserGuid, receiverGuid);
             }
             finally
             {
@@ -441,9 +433,7 @@ namespace MivoVan.Services
             await _semaphoreSlim.WaitAsync();
             try
             {
-                var room = await _roomManager.GetItemByIdAsync(groupId);
-
-                return room;
+                return await _roomManager.GetItemByIdAsync(groupId);
             }
             finally
             {
@@ -459,9 +449,7 @@ namespace MivoVan.Services
             await _semaphoreSlim.WaitAsync();
             try
             {
-                var messages = await _messageManager.GetItemsByRoomAsync(groupId, logedInUserGuid, startIndex, take, null);
-
-                return messages;
+                return await _messageManager.GetItemsByRoomAsync(groupId, logedInUserGuid, startIndex, take, null);
             }
             finally
             {
@@ -476,9 +464,7 @@ namespace MivoVan.Services
             await _semaphoreSlim.WaitAsync();
             try
             {
-                var messages = await _messageManager.GetItemsByRoomAsync(groupId, logedInUserGuid, null, null, (int?)type);
-
-                return messages;
+                return await _messageManager.GetItemsByRoomAsync(groupId, logedInUserGuid, null, null, (int?)type);
             }
             finally
             {
@@ -491,9 +477,7 @@ namespace MivoVan.Services
             await _semaphoreSlim.WaitAsync();
             try
             {
-                var count = await _messageManager.GetRoomMessagesUnreadByMeCount(logedInUser);
-
-                return count;
+                return await _messageManager.GetRoomMessagesUnreadByMeCount(logedInUser);
             }
             finally
             {
@@ -506,9 +490,7 @@ namespace MivoVan.Services
             await _semaphoreSlim.WaitAsync();
             try
             {
-                var messages = await _messageManager.GetRoomMessagesUnreadByMe(groupId, logedInUser);
-
-                return messages;
+                return await _messageManager.GetRoomMessagesUnreadByMe(groupId, logedInUser);
             }
             finally
             {
