@@ -61,8 +61,7 @@ namespace MivoVan.Services
 
 		public async Task<UserLoginResponse> LoginAsync(UserLoginRequest data)
 		{
-			var response = await SafeRunner.SafeApiRun(() => { return LoginInternalAsync(data); });
-			return response;
+			return await SafeRunner.SafeApiRun(() => { return LoginInternalAsync(data); });
 		}
 
 
@@ -93,8 +92,7 @@ namespace MivoVan.Services
 		}
 		public async Task<BaseResponse> RestartPasswordAsync(ForgotPasswordDto data)
 		{
-			var response = await SafeRunner.SafeApiRun(() => { return this.RestartPasswordInternalAsync(data); });
-			return response;
+			return await SafeRunner.SafeApiRun(() => { return this.RestartPasswordInternalAsync(data); });
 		}
 
 		private async Task<BaseResponse> RestartPasswordInternalAsync(ForgotPasswordDto data)
@@ -124,8 +122,7 @@ namespace MivoVan.Services
 
 		public async Task<UserRegisterResponse> RegisterAsync(UserRegisterRequest data)
 		{
-			var response = await SafeRunner.SafeApiRun(() => { return RegisterInternalAsync(data); });
-			return response;
+			return await SafeRunner.SafeApiRun(() => { return RegisterInternalAsync(data); });
 		}  
 	}
 }

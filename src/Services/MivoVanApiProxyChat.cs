@@ -29,12 +29,10 @@ namespace MivoVan.Services
     /// </summary>
     public async Task<ChatImageResponse> ChatUploadPhotoAsync(string token, MediaFile photo, string chatId)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return ChatUploadPhotoInternalAsync(token, photo, chatId);
       }, nameof(this.ChatUploadPhotoAsync));
-
-      return result;
     }
 
     private async Task<ChatImageResponse> ChatUploadPhotoInternalAsync(string token, MediaFile photo, string chatId)
@@ -91,14 +89,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var tripItemResponse = new ChatImageResponse
+          return new ChatImageResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return tripItemResponse;
         }
       }
     }
@@ -109,12 +105,10 @@ namespace MivoVan.Services
     /// </summary>
     public async Task<BaseResponse> ShoutOutAsync(string token, MediaFile photo, ShoutModel model)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return ShoutOutInternalAsync(token, photo, model);
       }, nameof(this.ShoutOutAsync));
-
-      return result;
     }
 
     private async Task<BaseResponse> ShoutOutInternalAsync(string token, MediaFile photo, ShoutModel model)
@@ -145,12 +139,10 @@ namespace MivoVan.Services
         // A success response body is never read, so only the status code matters.
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -159,14 +151,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return result;
         }
       }
     }

@@ -20,12 +20,10 @@ namespace MivoVan.Services
 
     public async Task<BaseResponse> AddDeviceFcmTokenAsync(string authToken, FCMTokenModel fcmTokenModel)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return AddDeviceFcmTokenInternalAsync(authToken, fcmTokenModel);
       }, nameof(AddDeviceFcmTokenAsync)).ConfigureAwait(false);
-
-      return result;
     }
 
     /// <summary>
@@ -48,12 +46,10 @@ namespace MivoVan.Services
 
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -62,26 +58,22 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var user = new ProfileGetResponse
+          return new ProfileGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return user;
         }
       }
     }
 
     public async Task<BaseResponse> RemoveDeviceFcmTokenAsync(string authToken, string fcmToken)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return RemoveDeviceFcmTokenInternalAsync(authToken, fcmToken);
       }, nameof(RemoveDeviceFcmTokenAsync)).ConfigureAwait(false);
-
-      return result;
     }
 
     private async Task<BaseResponse> RemoveDeviceFcmTokenInternalAsync(string authToken, string fcmToken)
@@ -99,12 +91,10 @@ namespace MivoVan.Services
 
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -113,14 +103,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return result;
         }
       }
     }

@@ -27,14 +27,12 @@ namespace MivoVan.Services
     /// </summary>
     public async Task<FeedGetResponse> FeedGetPageAsync(string token, long? itemId)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         // A null itemId requests the base page; with an id, for example 42, the route becomes
         // EndpointFeedPage + "/42".
         return FeedGetInternalAsync(token, itemId);
       }, nameof(FeedGetPageAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -60,13 +58,11 @@ namespace MivoVan.Services
           // back as the JSON "[]".
           if (!string.IsNullOrEmpty(content))
           {
-            var feedItemsResponse = new FeedGetResponse
+            return new FeedGetResponse
             {
               FeedItems = JsonConvert.DeserializeObject<List<FeedDto>>(content),
               IsSuccess = true
             };
-
-            return feedItemsResponse;
           }
           else
           {
@@ -80,14 +76,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var tripItemsResponse = new FeedGetResponse
+          return new FeedGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return tripItemsResponse;
         }
       }
     }
@@ -97,12 +91,10 @@ namespace MivoVan.Services
     /// </summary>
     public async Task<FeedGetResponse> FeedGetNewItemsAsync(string token, long? itemId)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return FeedGetNewItemsInternalAsync(token, itemId);
       }, nameof(FeedGetNewItemsAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -125,13 +117,11 @@ namespace MivoVan.Services
 
           if (!string.IsNullOrEmpty(content))
           {
-            var feedItemsResponse = new FeedGetResponse
+            return new FeedGetResponse
             {
               FeedItems = JsonConvert.DeserializeObject<List<FeedDto>>(content),
               IsSuccess = true
             };
-
-            return feedItemsResponse;
           }
           else
           {
@@ -145,14 +135,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var tripItemsResponse = new FeedGetResponse
+          return new FeedGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return tripItemsResponse;
         }
       }
     }
@@ -162,12 +150,10 @@ namespace MivoVan.Services
     /// </summary>
     public async Task<BaseResponse> FeedUpdateAsync(string token, CreateFeedDto feedDto, MediaFile photo)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return FeedUpdateInternalAsync(token, feedDto, photo);
       }, nameof(FeedUpdateAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -202,12 +188,10 @@ namespace MivoVan.Services
 
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -216,26 +200,22 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return result;
         }
       }
     }
 
     public async Task<BaseResponse> ReportFeedAsync(string token, long reportedFeedId, ReportUserDto reportUserModel)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return ReportFeedInternalAsync(token, reportedFeedId, reportUserModel);
       }, nameof(ReportFeedAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -255,12 +235,10 @@ namespace MivoVan.Services
 
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -271,26 +249,22 @@ namespace MivoVan.Services
 
           // The error is returned as a ProfileGetResponse typed as BaseResponse; callers see only
           // the shared fields.
-          var user = new ProfileGetResponse
+          return new ProfileGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return user;
         }
       }
     }
 
     public async Task<BaseResponse> LikeUnlikeFeedAsync(string token, long reportedFeedId)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return LikeUnlikeInternalAsync(token, reportedFeedId);
       }, nameof(LikeUnlikeFeedAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -309,12 +283,10 @@ namespace MivoVan.Services
 
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -323,14 +295,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var user = new ProfileGetResponse
+          return new ProfileGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return user;
         }
       }
     }
