@@ -165,8 +165,6 @@ namespace MivoVan.Services
       // resolve with whatever the client from GetHttpClient already has.
       using (var hc = GetHttpClient(token))
       {
-        var endpoint = EndpointFeedCreate;
-
         var payload = JsonConvert.SerializeObject(feedDto);
 
         var stringContent = new StringContent(payload, Encoding.UTF8, "application/json");
@@ -184,7 +182,7 @@ namespace MivoVan.Services
           requestContent.Add(fileContent, "data", photo.Path);
         }
 
-        var response = await hc.PostAsync(endpoint, requestContent);
+        var response = await hc.PostAsync(EndpointFeedCreate, requestContent);
 
         if (response.IsSuccessStatusCode)
         {
@@ -259,11 +257,11 @@ namespace MivoVan.Services
       }
     }
 
-    public async Task<BaseResponse> LikeUnlikeFeedAsync(string token, long reportedFeedId)
+    public async Task<BaseResponse> LikeUnlikeFeedAsync(string token, long feedId)
     {
       return await SafeRunner.SafeApiRun(() =>
       {
-        return LikeUnlikeInternalAsync(token, reportedFeedId);
+        return LikeUnlikeInternalAsync(token, feedId);
       }, nameof(LikeUnlikeFeedAsync));
     }
 
@@ -271,7 +269,7 @@ namespace MivoVan.Services
     /// A single endpoint toggles the like, so a repeated call reverses the one before it. The
     /// request is sent with no body.
     /// </summary>
-    private async Task<BaseResponse> LikeUnlikeInternalAsync(string token, long reportedFeedId)
+    private async Task<BaseResponse> LikeUnlikeInternalAsync(string token, long feedId)
     {
       using (var hc = new HttpClient())
       {
@@ -279,7 +277,7 @@ namespace MivoVan.Services
 
         hc.BaseAddress = new Uri(ApiBaseUrl);
 
-        var response = await hc.PostAsync($"{EndpointFeedLikeUnlike}/{reportedFeedId}", null);
+        var response = await hc.PostAsync($"{EndpointFeedLikeUnlike}/{feedId}", null);
 
         if (response.IsSuccessStatusCode)
         {
