@@ -37,14 +37,12 @@ namespace MivoVan.Services
             {
                 try
                 {
-                    var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                    return await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                     {
                         PhotoSize = PhotoSize.MaxWidthHeight,
                         MaxWidthHeight = maxWidthHeight,
                         CompressionQuality = compressionQuality,
                     });
-
-                    return file;
                 }
                 catch
                 {
@@ -84,15 +82,13 @@ namespace MivoVan.Services
             {
                 try
                 {
-                    var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                    return await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                     {
                         PhotoSize = PhotoSize.MaxWidthHeight,
                         MaxWidthHeight = maxWidthHeight,
                         CompressionQuality = compressionQuality,
                         SaveToAlbum = true,
                     });
-
-                    return file;
                 }
                 catch
                 {

@@ -59,9 +59,7 @@ namespace MivoVan.Services
 		/// </summary>
 		public async Task<BaseResponse> RefreshPassword(ForgotPasswordDto dto)
         {
-            var response = await _proxy.RestartPasswordAsync(dto);
-
-            return response;
+            return await _proxy.RestartPasswordAsync(dto);
         }
 
 		public async Task<UserRegisterResponse> SignUp(string email, string username, string password, string confirmPassword)
@@ -76,9 +74,7 @@ namespace MivoVan.Services
                     ConfirmPassword = confirmPassword
                 };
 
-                var response = await _proxy.RegisterAsync(request);
-
-                return response;
+                return await _proxy.RegisterAsync(request);
             }
             catch (Exception e)
             {

@@ -22,14 +22,12 @@ namespace MivoVan.Services
 		public async Task<HomeScreenUsersResponse> GetHomeScreenUsers(int distanceInMeters, UsersFilterModel filters, int take = 20, int skip = 0,
 		    [CallerMemberName] string callerName = null)
         {
-            var response = await _proxy.HomeScreenUsersGetAsync(
+            return await _proxy.HomeScreenUsersGetAsync(
 				CredentialsService.AccessToken, 
 				distanceInMeters, 
 				take,
 				skip,
 				filters);
-
-            return response;
         }
 
 		/// <summary>
@@ -39,12 +37,10 @@ namespace MivoVan.Services
 		{
 			try
 			{
-				var response = await _proxy.UserGetWhoViewedMeAsync(
+				return await _proxy.UserGetWhoViewedMeAsync(
 					CredentialsService.AccessToken, 
 					take,
 					skip);
-
-				return response;
 			}
             catch(Exception e)
             {
@@ -60,12 +56,10 @@ namespace MivoVan.Services
 		{
             try
             {
-                var response = await _proxy.UserGetNewUsersAsync(
+                return await _proxy.UserGetNewUsersAsync(
                     CredentialsService.AccessToken,
                     take,
                     skip);
-
-                return response;
             }
             catch (Exception e)
             {
@@ -83,44 +77,32 @@ namespace MivoVan.Services
         /// </summary>
         public async Task<SimpleUserResponse> GetUser(Guid userGuid)
         {
-            var response = await _proxy.UserGetAsync(CredentialsService.AccessToken, userGuid);
-
-            return response;
+            return await _proxy.UserGetAsync(CredentialsService.AccessToken, userGuid);
         }
 
 		public async Task<UserSettingsResponse> GetUserSettings()
         {
-            var response = await _proxy.GetUserSettingsAsync(CredentialsService.AccessToken);
-
-            return response;
+            return await _proxy.GetUserSettingsAsync(CredentialsService.AccessToken);
         }
 
 		public async Task<BaseResponse> SaveUserSettings(UserSettingsModel model)
         {
-            var response = await _proxy.SaveUserSettingsAsync(CredentialsService.AccessToken, model);
-
-            return response;
+            return await _proxy.SaveUserSettingsAsync(CredentialsService.AccessToken, model);
         }
 
 		public async Task<BaseResponse> UpdateSystemConfiguratin(UpdateSystemConfigurationDto model)
         {
-            var response = await _proxy.UpdateSystemConfigurationAsync(CredentialsService.AccessToken, model);
-
-            return response;
+            return await _proxy.UpdateSystemConfigurationAsync(CredentialsService.AccessToken, model);
         }
         
 		public async Task<BaseResponse> UpdatePassword(UpdatePasswordDto model)
 		{
-			var response = await _proxy.UpdatePasswordAsync(CredentialsService.AccessToken, model);
-
-			return response;
+			return await _proxy.UpdatePasswordAsync(CredentialsService.AccessToken, model);
 		}
 
         public async Task<BaseResponse> UpdateEmail(UpdateMailPasswordDto model)
         {
-            var response = await _proxy.UpdateEmailAsync(CredentialsService.AccessToken, model);
-
-            return response;
+            return await _proxy.UpdateEmailAsync(CredentialsService.AccessToken, model);
         }
 	}
 }
