@@ -330,7 +330,7 @@ namespace MivoVan
             NLogLogger.Info("Entering: App => ClearDataAndDeleteAccount");
 
             var credentialsService = DependencyService.Get<ICredentialsService>(DependencyFetchTarget.GlobalInstance);
-            var _profileService = new ProfileService();
+            var profileService = new ProfileService();
 
             // Read before DeleteCredentials so it can still be passed to the FCM token delete and
             // the account delete below.
@@ -347,7 +347,7 @@ namespace MivoVan
 
             await FcmService.Instance.DeleteDeviceFcmTokenAsync(accessToken);
 
-            var result = await _profileService.DeleteAccount(accessToken);
+            var result = await profileService.DeleteAccount(accessToken);
 
             // A failed delete still leaves the device logged out; the user is told to log in again
             // to finish deletion.
