@@ -7,7 +7,7 @@ namespace MivoVan.Commands
     /// A command whose work is a Task. Execute starts it (as the UI does); ExecuteAsync lets the
     /// caller await it.
     /// </summary>
-    public class AsyncCommand : global::Commands.IAsyncCommand
+    public class AsyncCommand : IAsyncCommand
     {
         readonly Func<object, Task> _execute;
 

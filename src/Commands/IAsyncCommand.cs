@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-namespace Commands
+namespace MivoVan.Commands
 {
     /// <summary>
     /// Adds an awaitable execute alongside the synchronous ICommand members.

@@ -92,7 +92,7 @@ namespace MivoVan.Tests
         /// </summary>
         public static Task Tap(ICommand command, object parameter = null) => Device.InvokeOnMainThreadAsync(() =>
         {
-            if (command is global::Commands.IAsyncCommand asyncCommand)
+            if (command is MivoVan.Commands.IAsyncCommand asyncCommand)
                 return asyncCommand.ExecuteAsync(parameter);
 
             command.Execute(parameter);
