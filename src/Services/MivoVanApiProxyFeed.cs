@@ -27,14 +27,12 @@ namespace MivoVan.Services
     /// </summary>
     public async Task<FeedGetResponse> FeedGetPageAsync(string token, long? itemId)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         // A null itemId requests the base page; with an id, for example 42, the route becomes
         // EndpointFeedPage + "/42".
         return FeedGetInternalAsync(token, itemId);
       }, nameof(FeedGetPageAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -60,13 +58,11 @@ namespace MivoVan.Services
           // back as the JSON "[]".
           if (!string.IsNullOrEmpty(content))
           {
-            var feedItemsResponse = new FeedGetResponse
+            return new FeedGetResponse
             {
               FeedItems = JsonConvert.DeserializeObject<List<FeedDto>>(content),
               IsSuccess = true
             };
-
-            return feedItemsResponse;
           }
           else
           {
@@ -80,14 +76,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var tripItemsResponse = new FeedGetResponse
+          return new FeedGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return tripItemsResponse;
         }
       }
     }
@@ -97,12 +91,10 @@ namespace MivoVan.Services
     /// </summary>
     public async Task<FeedGetResponse> FeedGetNewItemsAsync(string token, long? itemId)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return FeedGetNewItemsInternalAsync(token, itemId);
       }, nameof(FeedGetNewItemsAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -125,13 +117,11 @@ namespace MivoVan.Services
 
           if (!string.IsNullOrEmpty(content))
           {
-            var feedItemsResponse = new FeedGetResponse
+            return new FeedGetResponse
             {
               FeedItems = JsonConvert.DeserializeObject<List<FeedDto>>(content),
               IsSuccess = true
             };
-
-            return feedItemsResponse;
           }
           else
           {
@@ -145,14 +135,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var tripItemsResponse = new FeedGetResponse
+          return new FeedGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return tripItemsResponse;
         }
       }
     }
@@ -162,12 +150,10 @@ namespace MivoVan.Services
     /// </summary>
     public async Task<BaseResponse> FeedUpdateAsync(string token, CreateFeedDto feedDto, MediaFile photo)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return FeedUpdateInternalAsync(token, feedDto, photo);
       }, nameof(FeedUpdateAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -179,8 +165,6 @@ namespace MivoVan.Services
       // resolve with whatever the client from GetHttpClient already has.
       using (var hc = GetHttpClient(token))
       {
-        var endpoint = EndpointFeedCreate;
-
         var payload = JsonConvert.SerializeObject(feedDto);
 
         var stringContent = new StringContent(payload, Encoding.UTF8, "application/json");
@@ -198,16 +182,14 @@ namespace MivoVan.Services
           requestContent.Add(fileContent, "data", photo.Path);
         }
 
-        var response = await hc.PostAsync(endpoint, requestContent);
+        var response = await hc.PostAsync(EndpointFeedCreate, requestContent);
 
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -216,26 +198,22 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return result;
         }
       }
     }
 
     public async Task<BaseResponse> ReportFeedAsync(string token, long reportedFeedId, ReportUserDto reportUserModel)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
         return ReportFeedInternalAsync(token, reportedFeedId, reportUserModel);
       }, nameof(ReportFeedAsync));
-
-      return result;
     }
 
     /// <summary>
@@ -255,12 +233,10 @@ namespace MivoVan.Services
 
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -271,33 +247,29 @@ namespace MivoVan.Services
 
           // The error is returned as a ProfileGetResponse typed as BaseResponse; callers see only
           // the shared fields.
-          var user = new ProfileGetResponse
+          return new ProfileGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return user;
         }
       }
     }
 
-    public async Task<BaseResponse> LikeUnlikeFeedAsync(string token, long reportedFeedId)
+    public async Task<BaseResponse> LikeUnlikeFeedAsync(string token, long feedId)
     {
-      var result = await SafeRunner.SafeApiRun(() =>
+      return await SafeRunner.SafeApiRun(() =>
       {
-        return LikeUnlikeInternalAsync(token, reportedFeedId);
+        return LikeUnlikeInternalAsync(token, feedId);
       }, nameof(LikeUnlikeFeedAsync));
-
-      return result;
     }
 
     /// <summary>
     /// A single endpoint toggles the like, so a repeated call reverses the one before it. The
     /// request is sent with no body.
     /// </summary>
-    private async Task<BaseResponse> LikeUnlikeInternalAsync(string token, long reportedFeedId)
+    private async Task<BaseResponse> LikeUnlikeInternalAsync(string token, long feedId)
     {
       using (var hc = new HttpClient())
       {
@@ -305,16 +277,14 @@ namespace MivoVan.Services
 
         hc.BaseAddress = new Uri(ApiBaseUrl);
 
-        var response = await hc.PostAsync($"{EndpointFeedLikeUnlike}/{reportedFeedId}", null);
+        var response = await hc.PostAsync($"{EndpointFeedLikeUnlike}/{feedId}", null);
 
         if (response.IsSuccessStatusCode)
         {
-          var result = new BaseResponse
+          return new BaseResponse
           {
             IsSuccess = true
           };
-
-          return result;
         }
         else
         {
@@ -323,14 +293,12 @@ namespace MivoVan.Services
           var baseResponse = !string.IsNullOrEmpty(content) ?
               JsonConvert.DeserializeObject<BaseResponse>(content) : BaseResponse.UnknownErrorResponse<BaseResponse>();
 
-          var user = new ProfileGetResponse
+          return new ProfileGetResponse
           {
             IsSuccess = false,
             ModelState = baseResponse.ModelState,
             Message = baseResponse.Message
           };
-
-          return user;
         }
       }
     }
