@@ -52,12 +52,10 @@ namespace MivoVan.UserControls
             options.Add(OptionsResult.CopyLocation);
             options.Add(OptionsResult.Cancel);
 
-            OptionsResult _result;
             OptionsResult result = await ModalDialogService.ShowOptionsDialog(options);
-            _result = result;
 
             // Cancel, and any other result, falls through and does nothing.
-            switch (_result)
+            switch (result)
             {
                 case OptionsResult.OpenInMaps:
                     OpenLocationInMapApp();
@@ -84,17 +82,17 @@ namespace MivoVan.UserControls
             try
             {
                 var item = this.BindingContext as ChatMessage;
-                string _mapAddress = string.Format(CultureInfo.InvariantCulture, "{0},{1}", item.Location.Latitude, item.Location.Longitude);
-                string _uri = string.Empty;
+                string mapAddress = string.Format(CultureInfo.InvariantCulture, "{0},{1}", item.Location.Latitude, item.Location.Longitude);
+                string uri = string.Empty;
 
-                // On platforms other than iOS and Android, _uri stays empty, and new Uri throws on
+                // On platforms other than iOS and Android, uri stays empty, and new Uri throws on
                 // an empty string.
                 if (Device.RuntimePlatform == Device.iOS)
-                    _uri = string.Format("http://maps.apple.com/maps?ll={0}&q=Location", _mapAddress);
+                    uri = string.Format("http://maps.apple.com/maps?ll={0}&q=Location", mapAddress);
                 else if (Device.RuntimePlatform == Device.Android)
-                    _uri = string.Format("geo:0,0?q={0}", _mapAddress);
+                    uri = string.Format("geo:0,0?q={0}", mapAddress);
 
-                Device.OpenUri(new Uri(_uri));
+                Device.OpenUri(new Uri(uri));
             }
             finally
             {

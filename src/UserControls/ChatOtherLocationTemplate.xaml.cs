@@ -50,8 +50,7 @@ namespace MivoVan.UserControls {
                 newpage.BackgroundColor = Color.Transparent;
 
                 var newViewModel = newpage.BindingContext as MivoVan.ViewModels.ProfileViewModel;
-                Guid usergUid = user.User.UserId;
-                newViewModel.UserGuid = usergUid;
+                newViewModel.UserGuid = user.User.UserId;
 
                 var navigationMessageArgs = new MivoVan.Helpers.Messaging.NavigationPushMessageArgs()
                 {
@@ -84,9 +83,7 @@ namespace MivoVan.UserControls {
             options.Add(OptionsResult.CopyLocation);
             options.Add(OptionsResult.Cancel);
 
-            OptionsResult selectedAnswer;
-            var selectedOption = await ModalDialogService.ShowOptionsDialog(options);
-            selectedAnswer = selectedOption;
+            var selectedAnswer = await ModalDialogService.ShowOptionsDialog(options);
 
             switch (selectedAnswer)
             {

@@ -32,9 +32,7 @@ namespace MivoVan.UserControls
             {
                 picker.ModePlaceholderUp();
                 var range = (RangeValue) newValue;
-                var value = $"{range.LowerValue} - {range.UpperValue}";
-
-                picker.Input.Text = value;
+                picker.Input.Text = $"{range.LowerValue} - {range.UpperValue}";
             }
         }
 

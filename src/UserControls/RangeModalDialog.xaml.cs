@@ -34,8 +34,7 @@ namespace MivoVan.UserControls
             Slider.UpperValue = maximumValue;
             Slider.LowerValue = minimumValue;
             Title.Text = title;
-            var sliderText = $"{Slider.LowerValue} - {Slider.UpperValue}";
-            SliderText.Text = sliderText;
+            SliderText.Text = $"{Slider.LowerValue} - {Slider.UpperValue}";
         }
 
         public RangeModalDialog(string title, int maximumValue, int minimumValue, int upperValue, int lowerValue)
@@ -49,8 +48,7 @@ namespace MivoVan.UserControls
             Slider.UpperValue = upperValue;
             Slider.LowerValue = lowerValue;
             Title.Text = title;
-            var sliderText = $"{Slider.LowerValue} - {Slider.UpperValue}";
-            SliderText.Text = sliderText;
+            SliderText.Text = $"{Slider.LowerValue} - {Slider.UpperValue}";
         }
 
         public int UpperValue
@@ -95,8 +93,7 @@ namespace MivoVan.UserControls
 
         void RangeSlider_ValueChanged()
         {
-            var sliderText = $"{Slider.LowerValue} - {Slider.UpperValue}";
-            SliderText.Text = sliderText;
+            SliderText.Text = $"{Slider.LowerValue} - {Slider.UpperValue}";
         }
 
         void Accept_Clicked(object sender, EventArgs e)
