@@ -28,8 +28,8 @@ namespace MivoVan.UserControls
             // The property is declared on this type, so the bindable passed in is this control or
             // a subclass.
             var checkbox = (MivoVanCheckboxWithoutText) bindable;
-            checkbox.ImageChecked2.IsVisible = (bool) newvalue;
-            checkbox.ImageUnchecked2.IsVisible = !(bool) newvalue;
+            checkbox.ImageChecked.IsVisible = (bool) newvalue;
+            checkbox.ImageUnchecked.IsVisible = !(bool) newvalue;
         }
 
         public bool Checked

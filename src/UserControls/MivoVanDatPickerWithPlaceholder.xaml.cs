@@ -53,17 +53,17 @@ namespace MivoVan.UserControls
 
         private static void OnIsInvalidPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var textColor = ((MivoVanDatPickerWithPlaceholder)bindable).LblPlaceholder2.TextColor;
+            var textColor = ((MivoVanDatPickerWithPlaceholder)bindable).LblPlaceholder.TextColor;
             // Keeps the label's last non-red color so clearing IsInvalid restores it; if the label
             // is already red, the remembered color stays.
             _defaultTextLabelColor = textColor != InvalidTextColor ? textColor : _defaultTextLabelColor;
-            ((MivoVanDatPickerWithPlaceholder)bindable).LblPlaceholder2.TextColor = ((bool)newvalue ? InvalidTextColor : _defaultTextLabelColor);
+            ((MivoVanDatPickerWithPlaceholder)bindable).LblPlaceholder.TextColor = ((bool)newvalue ? InvalidTextColor : _defaultTextLabelColor);
         }
 
         public string PlaceholderText
         {
             get => _placeholderText;
-            set { _placeholderText = value; LblPlaceholder2.Text = value; }
+            set { _placeholderText = value; LblPlaceholder.Text = value; }
         }
         public DateTime? Date
         {
@@ -96,21 +96,21 @@ namespace MivoVan.UserControls
 
         void PlaceholderDown()
         {
-            var bounds = LblPlaceholder2.Bounds;
+            var bounds = LblPlaceholder.Bounds;
             // The label sits PlaceholderTopOffset below the entry's top, so an entry top of 20
             // puts the label at 32.
             bounds.Top = Input.Bounds.Top + PlaceholderTopOffset;
-            LblPlaceholder2.LayoutTo(bounds, 100U, Easing.SinInOut);
+            LblPlaceholder.LayoutTo(bounds, 100U, Easing.SinInOut);
             BtnReset.IsVisible = false;
             RightImage.IsVisible = true;
         }
 
         void PlaceholderUp()
         {
-            var bounds = LblPlaceholder2.Bounds;
+            var bounds = LblPlaceholder.Bounds;
             // Zero is the layout's top edge, so the label rests above the shown date.
             bounds.Top = _lblTopBound;
-            LblPlaceholder2.LayoutTo(bounds, 100U, Easing.SinInOut);
+            LblPlaceholder.LayoutTo(bounds, 100U, Easing.SinInOut);
             BtnReset.IsVisible = true;
             RightImage.IsVisible = false;
         }
