@@ -101,8 +101,8 @@ namespace MivoVan.UserControls
 
                 var page = new ProfilePage();
                 page.BackgroundColor = Color.Transparent;
-                var vm2 = page.BindingContext as ProfileViewModel;
-                vm2.UserGuid = vm.User.UserId;
+                var profileViewModel = page.BindingContext as ProfileViewModel;
+                profileViewModel.UserGuid = vm.User.UserId;
                 await ((App)Xamarin.Forms.Application.Current).OnNavigationPush(new NavigationPushMessageArgs { Page = page, IsModal = false });
             }
             catch (Exception ex)

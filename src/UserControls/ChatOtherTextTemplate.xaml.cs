@@ -57,13 +57,13 @@ namespace MivoVan.UserControls
                 // An early return here still runs the finally block that clears the flag.
                 if (!(BindingContext is ChatMessage cm)) return;
 
-                var pr = new ProfilePage {BackgroundColor = Color.Transparent};
-                var vm = pr.BindingContext as ProfileViewModel;
+                var page = new ProfilePage {BackgroundColor = Color.Transparent};
+                var vm = page.BindingContext as ProfileViewModel;
                 vm.UserGuid = cm.User.UserId;
 
                 await ((App) Application.Current).OnNavigationPush(new NavigationPushMessageArgs
                 {
-                    Page = pr,
+                    Page = page,
                     IsModal = false
                 });
             }

@@ -68,9 +68,9 @@ namespace MivoVan.UserControls
                 else
                     feedTimeLabel.Text = $"{((int) timeDif.TotalSeconds)} seconds ago";
 
-                var settingsService = DependencyService.Get<ICredentialsService>();
+                var credentialsService = DependencyService.Get<ICredentialsService>();
                 // The report icon is hidden on the user's own posts.
-                reportButton.IsVisible = settingsService.UserGuid != feedDto.SenderGuid;
+                reportButton.IsVisible = credentialsService.UserGuid != feedDto.SenderGuid;
                 senderPicture.Source = feedDto.SenderProfileImageUrl;
                 BtnLike.TextColor = feedDto.IsLiked
                     ? AppResourceManager.Instance.GetColor("Accent")

@@ -27,9 +27,9 @@ namespace MivoVan.UserControls
 		public static void OnTitleChanged(BindableObject bindable, object oldValue, object newValue)
 		{
 			// Only a string value reaches the label; a null title leaves the previous text shown.
-			if (bindable is MivoVanControlRegion hmicr && newValue is string title)
+			if (bindable is MivoVanControlRegion control && newValue is string title)
 			{
-				hmicr.TitleControl.Text = title;
+				control.TitleControl.Text = title;
 			}
 		}
 

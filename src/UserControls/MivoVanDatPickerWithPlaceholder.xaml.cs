@@ -29,26 +29,26 @@ namespace MivoVan.UserControls
         #region Propiedades
         private static void OnTextColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is MivoVanDatPickerWithPlaceholder control && newValue is Color myEnum)
+            if (bindable is MivoVanDatPickerWithPlaceholder control && newValue is Color color)
             {
-                control.Input.TextColor = myEnum;
+                control.Input.TextColor = color;
             }
         }
 
         public static void OnDatePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (!(bindable is MivoVanDatPickerWithPlaceholder obj)) return;
+            if (!(bindable is MivoVanDatPickerWithPlaceholder control)) return;
             // A null date empties the text, lowers the label, and swaps the reset icon for the
             // arrow.
             if (newValue == null)
             {
-                obj.Input.Text = string.Empty;
-                obj.PlaceholderDown();
+                control.Input.Text = string.Empty;
+                control.PlaceholderDown();
                 return;
             }
 
-            obj.Input.Text = ((DateTime)newValue).ToShortDateString();
-            obj.PlaceholderUp();
+            control.Input.Text = ((DateTime)newValue).ToShortDateString();
+            control.PlaceholderUp();
         }
 
         private static void OnIsInvalidPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)

@@ -37,25 +37,25 @@ namespace MivoVan.UserControls
         public static void OnTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
 
-            var htpicker = bindable as MivoVanEntryWithPlaceholder;
+            var control = bindable as MivoVanEntryWithPlaceholder;
 
-            if (htpicker == null)
+            if (control == null)
             {
                 return;
             }
-            htpicker.Input.Text = newValue == null ? string.Empty : newValue.ToString();
+            control.Input.Text = newValue == null ? string.Empty : newValue.ToString();
             // Only non-empty text raises the label; clearing text leaves it up until Input loses
             // focus. Focus is requested unless the previous value was null.
-            if(!string.IsNullOrEmpty((string) newValue)) htpicker.ModePlaceholderUp(oldValue != null);
+            if(!string.IsNullOrEmpty((string) newValue)) control.ModePlaceholderUp(oldValue != null);
         }
 
         private static readonly Color InvalidTextColor = Color.Red;
         private static void OnIsInvalidPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var picker = ((MivoVanEntryWithPlaceholder) bindable).LblPlaceholder;
+            var label = ((MivoVanEntryWithPlaceholder) bindable).LblPlaceholder;
             // Shared by all instances: it keeps the last non-red label color, so clearing the
             // invalid state restores that color rather than red.
-            _defaultTextLabelColor = picker.TextColor == InvalidTextColor ? _defaultTextLabelColor : picker.TextColor;
+            _defaultTextLabelColor = label.TextColor == InvalidTextColor ? _defaultTextLabelColor : label.TextColor;
             ((MivoVanEntryWithPlaceholder) bindable).LblPlaceholder.TextColor = (bool) newvalue
                 ? InvalidTextColor
                 : _defaultTextLabelColor;
@@ -63,11 +63,11 @@ namespace MivoVan.UserControls
 
         private static void OnTextColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (!(bindable is MivoVanEntryWithPlaceholder htpicker)) return;
+            if (!(bindable is MivoVanEntryWithPlaceholder control)) return;
             // Yields null for any value that is not a Color, leaving Input's color unchanged.
-            var nTxt = newValue as Color?;
-            if (nTxt != null)
-                htpicker.Input.TextColor = nTxt.Value;
+            var color = newValue as Color?;
+            if (color != null)
+                control.Input.TextColor = color.Value;
         }
 
         public string PlaceholderText

@@ -8,10 +8,10 @@ namespace MivoVan.UserControls
 		const double _maxHeight = 150;
 		public MivoVanFeedEditor()
 		{
-			TextChanged += MivoVanChatEditor_TextChanged;
+			TextChanged += MivoVanFeedEditor_TextChanged;
 		}
 
-		void MivoVanChatEditor_TextChanged(object sender, TextChangedEventArgs e)
+		void MivoVanFeedEditor_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			// Re-measure on each edit so the editor's height follows its text.
 			InvalidateMeasure();

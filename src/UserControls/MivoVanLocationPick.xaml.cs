@@ -81,11 +81,11 @@ namespace MivoVan.UserControls
 
         public static void OnTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (!(bindable is MivoVanLocationPick c))
+            if (!(bindable is MivoVanLocationPick control))
                 return;
 
             // A null Text clears the label instead of restoring the default "Select Location".
-            c.Input.Text = newValue == null ? string.Empty : newValue.ToString();
+            control.Input.Text = newValue == null ? string.Empty : newValue.ToString();
         }
 
         public static void OnLocationPageTitlePropertyChanged(
@@ -93,11 +93,11 @@ namespace MivoVan.UserControls
             object oldValue,
             object newValue)
         {
-            if(!(bindable is MivoVanLocationPick c))
+            if(!(bindable is MivoVanLocationPick control))
                 return;
 
             if (newValue is string val)
-                c.LocationPageTitle = val;
+                control.LocationPageTitle = val;
         }
 
         #endregion DataBinding

@@ -54,7 +54,7 @@ namespace MivoVan.UserControls
                 // shared loop variable.
                 var option = optionsList[i];
 
-                var s = new StackLayout
+                var row = new StackLayout
                 {
                     Padding = new Thickness(20, 0, 0, 0),
                     HorizontalOptions = LayoutOptions.Fill,
@@ -78,7 +78,7 @@ namespace MivoVan.UserControls
                     }
                 };
 
-                ListStack.Children.Add(s);
+                ListStack.Children.Add(row);
 
                 // Dividers go only between rows: three options give three rows and two dividers,
                 // and an empty list adds nothing.
