@@ -219,17 +219,17 @@ namespace MivoVan.Views
         {
             // Thickness is a struct, so it is copied, changed and assigned back. Changing
             // Margin.Bottom in place would not compile.
-            var m = chatField.Margin; 
+            var margin = chatField.Margin; 
             // Lifts the input above the keyboard by the keyboard's height.
-            m.Bottom = height;
-            chatField.Margin = m;
+            margin.Bottom = height;
+            chatField.Margin = margin;
         }
 
         void ChatKeyboardHidden(double height)
         {
-            var m = chatField.Margin;
-            m.Bottom = 0;
-            chatField.Margin = m;
+            var margin = chatField.Margin;
+            margin.Bottom = 0;
+            chatField.Margin = margin;
 
         }
     }
