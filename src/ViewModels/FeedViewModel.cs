@@ -147,10 +147,10 @@ namespace MivoVan.ViewModels
             // does nothing.
             if (_isLoading || _gotAllItems)
                 return;
-            var homeGroup = param as FeedDto;
+            var feedItem = param as FeedDto;
             // Only the last visible item triggers paging; its FeedId is the cursor for the next
             // older page.
-            if (homeGroup != null && homeGroup.Equals(FeedItems.Last()))
+            if (feedItem != null && feedItem.Equals(FeedItems.Last()))
                 await LoadFeedItems(FeedItems.Last().FeedId);
         }
 
@@ -294,9 +294,6 @@ namespace MivoVan.ViewModels
                 return;
             loadNewItemBusy = true;
 
-            // Captured for use inside the main-thread callback.
-            var that = this;
-
             try
             {
                 FeedGetResponse feed;
@@ -316,14 +313,14 @@ namespace MivoVan.ViewModels
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        foreach (var fi in feed.FeedItems)
+                        foreach (var feedItem in feed.FeedItems)
                         {
                             // Each item is inserted separately, so the order in which they end up
                             // depends on InsertWithoutNotification and on the response order.
-                            that.FeedItems.InsertWithoutNotification(fi);
+                            FeedItems.InsertWithoutNotification(feedItem);
                         }
                         // One change notification for the whole batch instead of one per item.
-                        that.FeedItems.FireNotificationChanged();
+                        FeedItems.FireNotificationChanged();
                     });
                 }
                 else
@@ -385,7 +382,7 @@ namespace MivoVan.ViewModels
             {
                 // Content is cut to MaxMessageLength, e.g. 620 characters keep the first 500; null
                 // stays null.
-                feedItem.Content = feedItem.Content == null ? (string)null : feedItem.Content.Substring(0, Math.Min(feedItem.Content.Length, MaxMessageLength));
+                feedItem.Content = feedItem.Content == null ? null : feedItem.Content.Substring(0, Math.Min(feedItem.Content.Length, MaxMessageLength));
                 FeedItems.AddWithoutNotification(feedItem);
             }
 
