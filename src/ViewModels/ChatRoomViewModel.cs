@@ -385,13 +385,13 @@ namespace MivoVan.ViewModels
 
                 // The text is copied and the box cleared before the awaits, so typing the next
                 // message cannot change what is sent.
-                var tempMessage = NewMessageText;
+                var messageText = NewMessageText;
                 NewMessageText = string.Empty;
 
                 string groupId = await GetGroupId();
 
                 var messageChat = new MessageChat();
-                messageChat.Content = tempMessage;
+                messageChat.Content = messageText;
                 messageChat.Type = (int)ChatMessageType.Text;
                 messageChat.SenderGuid = _logedInUserGuid.ToString();
                 messageChat.RecieverGuid = ReceiverGuid.ToString();
@@ -449,7 +449,7 @@ namespace MivoVan.ViewModels
             }
         }
 
-        public bool _isOnAppearingBusy { get; private set; }
+        public bool IsOnAppearingBusy { get; private set; }
 
         public async Task ExecMessageAppearing(object param)
         {
@@ -488,14 +488,14 @@ namespace MivoVan.ViewModels
             // screens raises the page lifecycle, and a reload or unsubscribe at that point would
             // disturb the chat. The page is on screen again, so what covered it has closed and
             // the guards are cleared.
-            if (_isOnAppearingDisabled || _isOnAppearingBusy)
+            if (_isOnAppearingDisabled || IsOnAppearingBusy)
             {
                 _isOnAppearingDisabled = false;
                 _isOnDissapearingDisabled = false;
                 return;
             }
 
-            _isOnAppearingBusy = true;
+            IsOnAppearingBusy = true;
 
             base.OnAppearing();
 
@@ -532,7 +532,7 @@ namespace MivoVan.ViewModels
             // that they are attached again next time.
             if (_subscribedToMessages)
             {
-                _isOnAppearingBusy = false;
+                IsOnAppearingBusy = false;
                 return;
             }
 
@@ -568,7 +568,7 @@ namespace MivoVan.ViewModels
 
             _subscribedToMessages = true;
             _onAppearingShowLast = false;
-            _isOnAppearingBusy = false;
+            IsOnAppearingBusy = false;
         }
 
         public override void OnDisappearing()
@@ -860,28 +860,28 @@ namespace MivoVan.ViewModels
                 }
             }
 
-            SimpleUserModel receiver = null;
+            SimpleUserModel user = null;
 
             var chatRoom = await _chatService.GetRoom(GroupId);
 
             if (chatRoom != null)
             {
-                receiver = new SimpleUserModel();
+                user = new SimpleUserModel();
                 if (chatRoom.ApplicationUserId1 == _logedInUserGuid)
                 {
-                    receiver.UserId = chatRoom.ApplicationUserId1;
-                    receiver.ImageUrl = chatRoom.ApplicationUserImageUrl1;
-                    receiver.UserName = chatRoom.ApplicationUsername1;
+                    user.UserId = chatRoom.ApplicationUserId1;
+                    user.ImageUrl = chatRoom.ApplicationUserImageUrl1;
+                    user.UserName = chatRoom.ApplicationUsername1;
                 }
                 else
                 {
-                    receiver.UserId = chatRoom.ApplicationUserId2;
-                    receiver.ImageUrl = chatRoom.ApplicationUserImageUrl2;
-                    receiver.UserName = chatRoom.ApplicationUsername2;
+                    user.UserId = chatRoom.ApplicationUserId2;
+                    user.ImageUrl = chatRoom.ApplicationUserImageUrl2;
+                    user.UserName = chatRoom.ApplicationUsername2;
                 }
             }
 
-            return receiver;
+            return user;
         }
 
         /// <summary>

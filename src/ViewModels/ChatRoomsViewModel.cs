@@ -35,7 +35,7 @@ namespace MivoVan.ViewModels
         /// <summary>
         /// Starts true so Search changes made before the first OnAppearing never trigger a search.
         /// </summary>
-        private bool suspendLoadUsers = true;
+        private bool suspendSearch = true;
         /// <summary>
         /// True until Initialize runs; while set, RefreshChatRoomsFromDb does nothing and a login
         /// change sets it again to force a full Initialize on next appearance.
@@ -104,7 +104,7 @@ namespace MivoVan.ViewModels
 
                 // SetSerchTermToEmpty raises this flag around its reset so clearing the box does
                 // not start a debounced search.
-                if (!suspendLoadUsers)
+                if (!suspendSearch)
                 {
                     DebounceGetChatRooms(_search);
                 }
@@ -187,14 +187,14 @@ namespace MivoVan.ViewModels
 
             IsBusy = true;
 
-            if (arg is ChatRoom owner)
+            if (arg is ChatRoom chatRoom)
             {
                 var profilePage = new ProfilePage { BackgroundColor = Color.Transparent };
                 var vm = profilePage.BindingContext as ProfileViewModel;
 
                 // The other participant is whichever of the two user ids is not the logged-in
                 // user.
-                vm.UserGuid = owner.ApplicationUserId1 != _logedInUserGuid ? owner.ApplicationUserId1 : owner.ApplicationUserId2;
+                vm.UserGuid = chatRoom.ApplicationUserId1 != _logedInUserGuid ? chatRoom.ApplicationUserId1 : chatRoom.ApplicationUserId2;
                 await NavigateAsync(false, profilePage);
             }
 
@@ -452,7 +452,7 @@ namespace MivoVan.ViewModels
 
                 base.OnAppearing();
                 // Enables search reactions only once the page has appeared.
-                suspendLoadUsers = false;
+                suspendSearch = false;
 
                 if (!_isInitial)
                 {
@@ -484,7 +484,7 @@ namespace MivoVan.ViewModels
             _chatService = await ChatService.GetInstance();
 
 
-            var credService = DependencyService.Get<ICredentialsService>(DependencyFetchTarget.GlobalInstance) as ICredentialsService;
+            var credService = DependencyService.Get<ICredentialsService>(DependencyFetchTarget.GlobalInstance);
             _logedInUserGuid = credService.UserGuid;
 
             SetSerchTermToEmpty();
@@ -566,7 +566,7 @@ namespace MivoVan.ViewModels
                         _chatService = await ChatService.GetInstance();
                     }
 
-                    var credService = DependencyService.Get<ICredentialsService>(DependencyFetchTarget.GlobalInstance) as ICredentialsService;
+                    var credService = DependencyService.Get<ICredentialsService>(DependencyFetchTarget.GlobalInstance);
                     _logedInUserGuid = credService.UserGuid;
 
                     await _chatService.SyncAsync(false);
@@ -627,9 +627,9 @@ namespace MivoVan.ViewModels
         /// </summary>
         private void SetSerchTermToEmpty()
         {
-            suspendLoadUsers = true;
+            suspendSearch = true;
             Search = string.Empty;
-            suspendLoadUsers = false;
+            suspendSearch = false;
         }
     }
 }
