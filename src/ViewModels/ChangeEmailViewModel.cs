@@ -81,12 +81,12 @@ namespace MivoVan.ViewModels
             {
                 var service = new UserService();
 
-                var settings = new UpdateMailPasswordDto
+                var updateMail = new UpdateMailPasswordDto
                 {
                     Email = _email,
                     Password = _oldPasswordForEmail
                 };
-                var result = await service.UpdateEmail(settings);
+                var result = await service.UpdateEmail(updateMail);
 
                 if (!result.IsSuccess)
                 {

@@ -76,8 +76,7 @@ namespace MivoVan.ViewModels
         {
             var service = new ProfileService();
 
-            var response = await (IsFavorite ? service.GetFavoriteUsers() : service.GetAdmirers());
-            return response;
+            return await (IsFavorite ? service.GetFavoriteUsers() : service.GetAdmirers());
         }
     }
 }

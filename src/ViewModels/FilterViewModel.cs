@@ -485,11 +485,11 @@ namespace MivoVan.ViewModels
 
             IsBusy = true;
 
-            var goldUpgradeViewModelPage = new GoldMembershipPage
+            var goldUpgradePage = new GoldMembershipPage
             {
                 BackgroundColor = Color.Transparent
             };
-            await NavigateAsync(true, goldUpgradeViewModelPage);
+            await NavigateAsync(true, goldUpgradePage);
 
             IsBusy = false;
 

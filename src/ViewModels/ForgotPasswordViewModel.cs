@@ -78,8 +78,8 @@ namespace MivoVan.ViewModels
 
                     };
 
-                    var logService = new UserLoginService();
-                    var resultData = await logService.RefreshPassword(forgotPasswordDto);
+                    var loginService = new UserLoginService();
+                    var resultData = await loginService.RefreshPassword(forgotPasswordDto);
 
                     if (resultData.IsSuccess)
                     {

@@ -36,9 +36,9 @@ namespace MivoVan.ViewModels
             {
                 try
                 {
-                    var dependencyService = DependencyService.Get<ICredentialsService>();
+                    var credentialsService = DependencyService.Get<ICredentialsService>();
 
-                    var currentUserId = dependencyService.UserGuid;
+                    var currentUserId = credentialsService.UserGuid;
 
                     if (currentUserId == User.UserId)
                     {

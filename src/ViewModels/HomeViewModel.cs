@@ -27,9 +27,9 @@ namespace MivoVan.ViewModels
                 {
                     if (t.IsFaulted)
                     {
-                        var fe = t.Exception.Flatten();
+                        var aggregateException = t.Exception.Flatten();
 
-                        foreach (var ex in fe.InnerExceptions)
+                        foreach (var ex in aggregateException.InnerExceptions)
                         {
                             App.NLogLogger.Error(ex, ex.Message);
                         }
