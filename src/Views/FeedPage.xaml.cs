@@ -59,16 +59,16 @@ namespace MivoVan.Views
             this._itemAppearingBusy = false;
         }
 
-        void chatInput_TextChanged(object sender, TextChangedEventArgs e)
+        void feedInput_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if(this.chatInput == null)
+            if(this.feedInput == null)
             {
                 return;
             }
             // Calls the non-public View.InvalidateMeasure through reflection so the editor is
             // measured again after each text change.
             var method = typeof(View).GetMethod("InvalidateMeasure", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            method.Invoke(this.chatInput, null);
+            method.Invoke(this.feedInput, null);
         }
     }
 }
