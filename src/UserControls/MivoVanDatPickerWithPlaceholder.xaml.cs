@@ -29,41 +29,41 @@ namespace MivoVan.UserControls
         #region Propiedades
         private static void OnTextColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is MivoVanDatPickerWithPlaceholder control && newValue is Color myEnum)
+            if (bindable is MivoVanDatPickerWithPlaceholder control && newValue is Color color)
             {
-                control.Input.TextColor = myEnum;
+                control.Input.TextColor = color;
             }
         }
 
         public static void OnDatePropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (!(bindable is MivoVanDatPickerWithPlaceholder obj)) return;
+            if (!(bindable is MivoVanDatPickerWithPlaceholder control)) return;
             // A null date empties the text, lowers the label, and swaps the reset icon for the
             // arrow.
             if (newValue == null)
             {
-                obj.Input.Text = string.Empty;
-                obj.PlaceholderDown();
+                control.Input.Text = string.Empty;
+                control.PlaceholderDown();
                 return;
             }
 
-            obj.Input.Text = ((DateTime)newValue).ToShortDateString();
-            obj.PlaceholderUp();
+            control.Input.Text = ((DateTime)newValue).ToShortDateString();
+            control.PlaceholderUp();
         }
 
         private static void OnIsInvalidPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var textColor = ((MivoVanDatPickerWithPlaceholder)bindable).LblPlaceholder2.TextColor;
+            var textColor = ((MivoVanDatPickerWithPlaceholder)bindable).LblPlaceholder.TextColor;
             // Keeps the label's last non-red color so clearing IsInvalid restores it; if the label
             // is already red, the remembered color stays.
             _defaultTextLabelColor = textColor != InvalidTextColor ? textColor : _defaultTextLabelColor;
-            ((MivoVanDatPickerWithPlaceholder)bindable).LblPlaceholder2.TextColor = ((bool)newvalue ? InvalidTextColor : _defaultTextLabelColor);
+            ((MivoVanDatPickerWithPlaceholder)bindable).LblPlaceholder.TextColor = ((bool)newvalue ? InvalidTextColor : _defaultTextLabelColor);
         }
 
         public string PlaceholderText
         {
             get => _placeholderText;
-            set { _placeholderText = value; LblPlaceholder2.Text = value; }
+            set { _placeholderText = value; LblPlaceholder.Text = value; }
         }
         public DateTime? Date
         {
@@ -96,21 +96,21 @@ namespace MivoVan.UserControls
 
         void PlaceholderDown()
         {
-            var bounds = LblPlaceholder2.Bounds;
+            var bounds = LblPlaceholder.Bounds;
             // The label sits PlaceholderTopOffset below the entry's top, so an entry top of 20
             // puts the label at 32.
             bounds.Top = Input.Bounds.Top + PlaceholderTopOffset;
-            LblPlaceholder2.LayoutTo(bounds, 100U, Easing.SinInOut);
+            LblPlaceholder.LayoutTo(bounds, 100U, Easing.SinInOut);
             BtnReset.IsVisible = false;
             RightImage.IsVisible = true;
         }
 
         void PlaceholderUp()
         {
-            var bounds = LblPlaceholder2.Bounds;
+            var bounds = LblPlaceholder.Bounds;
             // Zero is the layout's top edge, so the label rests above the shown date.
             bounds.Top = _lblTopBound;
-            LblPlaceholder2.LayoutTo(bounds, 100U, Easing.SinInOut);
+            LblPlaceholder.LayoutTo(bounds, 100U, Easing.SinInOut);
             BtnReset.IsVisible = true;
             RightImage.IsVisible = false;
         }
